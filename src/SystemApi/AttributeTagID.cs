@@ -232,5 +232,27 @@ namespace NationalInstruments.SystemApi
         /// </summary>
         PciPxiLSpeedActual = 0x01079000,
         SlotOffsetLeft = 0x0107A000,
+
+        CalExtUserInterval = 0x01111000,
+        CalExtSupportsPassword = 0x01112000,
+        UniqueAliasRequired = 0x01113000,
+        RegiInterfacePath = 0x01114000,
+        TcpSupportUpdateSystemSettings = 0x01115000,
+        PhysElementLedCount = 0x01116000,
+        PhysElementLedName0 = 0x01117000,
+        PhysElementLedState0 = 0x01118000,
+        PhysElementSwitchCount = 0x01119000,
+        PhysElementSwitchName0 = 0x0111A000,
+        PhysElementSwitchState0 = 0x0111B000,
+        IconIdentifier = 0x0111C000,
+        SystemCpuSpeed0 = 0x0111D000,
+        SystemCpuModelName = 0x0111E000,
+        SystemCpuSteppingRevision = 0x0111F000,
+        SensorVoltHealthState0 = 0x01120000,
+        SensorFanHealthState0 = 0x01121000,
+        SensorTempHealthState0 = 0x01122000,
+        CoolingHealthSummary = 0x01123000,
+        ProvidesPciPxiLWidthSlot0 = 0x01124000,
+        ProvidesPciPxiLSpeedSlot0 = 0x01125000,
     }
 }

@@ -800,7 +800,7 @@ namespace NationalInstruments.SystemApi
         string[] _items;
 
         //This is a very hacky and limited Uri parser.  This is not a proper implementation at all.  It is sufficient for the services that are written in here.
-        public SysUri(string uri, bool allowItemsInURI)
+        public SysUri(string uri, bool allowConfigQueries)
         {
             string[] sections = uri.Split('/');
 
@@ -812,7 +812,7 @@ namespace NationalInstruments.SystemApi
 
             if (sections.Length > 4)
             {
-                if (allowItemsInURI)
+                if (allowConfigQueries)
                 {
                     _items = sections[4].Split(',');
                 }

@@ -519,7 +519,7 @@ namespace NationalInstruments.SystemApi
                 {
                     // A connect failure maps to "target does not exist"; every other web status
                     // becomes the generic unexpected error.
-                    mxSysErrorCode errorCode = (exception.Status == WebExceptionStatus.ConnectFailure) ? mxSysErrorCode.SYSAPI_URI_TARGET_NOT_EXIST : mxSysErrorCode.SYSAPI_UNEXPECTED;
+                    mxSysErrorCode errorCode = (exception.Status == WebExceptionStatus.ConnectFailure) ? mxSysErrorCode.E_SYSAPI_URI_TARGET_NOT_EXIST : mxSysErrorCode.E_SYSAPI_UNEXPECTED;
                     requestStreamResult.Exception = new SysApiException(errorCode);
                 }
 

@@ -100,7 +100,7 @@ namespace NationalInstruments.Config.Certificates
 				}
 				Stream respStream = webResponse.GetResponseStream();
 				XDocument respXml = XDocument.Load(respStream);
-                // The body must carry status="OK" on its root even when HTTP succeeded; any other
+                // The body must carry status="Success" on its root even when HTTP succeeded; any other
                 // value or a missing attribute throws.
                 CheckForFatalStatus(respXml.Root);
 				certs = new List<Certificate>();
@@ -548,7 +548,7 @@ namespace NationalInstruments.Config.Certificates
             // Enum.Parse accepts either a member name or a number; an unknown name throws
             // ArgumentException instead of CertificateManagerException.
             var status = (CertificateManagerStatusCode)Enum.Parse(typeof(CertificateManagerStatusCode), attr.Value);
-            if (status != CertificateManagerStatusCode.OK) // fatal error
+            if (status != CertificateManagerStatusCode.Success) // fatal error
 	        {
                 throw new CertificateManagerException(String.Format("Fatal status {0} ({1}) from certificate storage", attr.Value, (int)status), status);
 	        }

@@ -143,205 +143,205 @@ namespace NationalInstruments.Internal.SystemApi
         /// Several obsolete names below alias the same ID as their replacements, so the old and new
         /// names compare equal.
         /// </summary>
-        public static readonly AttributeTag ItemURI = (AttributeTag)AttributeTagID.Base1ItemURI;
-        public static readonly AttributeTag LastConflict = (AttributeTag)AttributeTagID.Base1LastConflict;
-        public static readonly AttributeTag ItemIsDevice = (AttributeTag)AttributeTagID.Base1ItemIsDevice;
-        public static readonly AttributeTag ItemIsChassis = (AttributeTag)AttributeTagID.Base2ItemIsChassis;
-        public static readonly AttributeTag ConnectsToBusType = (AttributeTag)AttributeTagID.Base1ItemConnectsToBusType;
-        public static readonly AttributeTag ProvidesBusType = (AttributeTag)AttributeTagID.Base2ItemProvidesBusType;
-        public static readonly AttributeTag VendorNumber = (AttributeTag)AttributeTagID.Base1ItemVendorNum;
-        public static readonly AttributeTag VendorName = (AttributeTag)AttributeTagID.Base1ItemVendorName;
-        public static readonly AttributeTag ModelNumber = (AttributeTag)AttributeTagID.Base1ItemModelNum;
-        public static readonly AttributeTag HardwareCodeNIDNA = (AttributeTag)AttributeTagID.Base2ItemHardwareCodeNIDNA;
-        public static readonly AttributeTag ModelName = (AttributeTag)AttributeTagID.Base1ItemModelName;
-        public static readonly AttributeTag SerialNumber = (AttributeTag)AttributeTagID.Base1ItemSerialNum;
-        public static readonly AttributeTag IsProductNI = (AttributeTag)AttributeTagID.Base1ItemIsProductNI;
-        public static readonly AttributeTag SimulatedVirtual = (AttributeTag)AttributeTagID.Base1ItemIsVirtual;
-        public static readonly AttributeTag ConnectsToLinkName = (AttributeTag)AttributeTagID.Base1ItemConnectsToLinkName;
+        public static readonly AttributeTag ItemURI = (AttributeTag)AttributeTagID.ItemURI;
+        public static readonly AttributeTag LastConflict = (AttributeTag)AttributeTagID.LastConflict;
+        public static readonly AttributeTag ItemIsDevice = (AttributeTag)AttributeTagID.ItemIsDevice;
+        public static readonly AttributeTag ItemIsChassis = (AttributeTag)AttributeTagID.ItemIsChassis;
+        public static readonly AttributeTag ConnectsToBusType = (AttributeTag)AttributeTagID.ConnectsToBusType;
+        public static readonly AttributeTag ProvidesBusType = (AttributeTag)AttributeTagID.ProvidesBusType;
+        public static readonly AttributeTag VendorNumber = (AttributeTag)AttributeTagID.VendorNumber;
+        public static readonly AttributeTag VendorName = (AttributeTag)AttributeTagID.VendorName;
+        public static readonly AttributeTag ModelNumber = (AttributeTag)AttributeTagID.ModelNumber;
+        public static readonly AttributeTag HardwareCodeNIDNA = (AttributeTag)AttributeTagID.HardwareCodeNIDNA;
+        public static readonly AttributeTag ModelName = (AttributeTag)AttributeTagID.ModelName;
+        public static readonly AttributeTag SerialNumber = (AttributeTag)AttributeTagID.SerialNumber;
+        public static readonly AttributeTag IsProductNI = (AttributeTag)AttributeTagID.IsProductNI;
+        public static readonly AttributeTag SimulatedVirtual = (AttributeTag)AttributeTagID.SimulatedVirtual;
+        public static readonly AttributeTag ConnectsToLinkName = (AttributeTag)AttributeTagID.ConnectsToLinkName;
 
         /// <summary>
         /// This alias shares its value with ConnectsToLinkName; code built against the old name
         /// keeps working and only gets a compiler warning.
         /// </summary>
         [Obsolete("ConnectsToChassisName has been renamed to ConnectsToLinkName")]
-        public static readonly AttributeTag ConnectsToChassisName = (AttributeTag)AttributeTagID.Base1ItemConnectsToLinkName;
+        public static readonly AttributeTag ConnectsToChassisName = (AttributeTag)AttributeTagID.ConnectsToLinkName;
 
-        public static readonly AttributeTag ProvidesLinkName = (AttributeTag)AttributeTagID.Base2ItemProvidesLinkName;
+        public static readonly AttributeTag ProvidesLinkName = (AttributeTag)AttributeTagID.ProvidesLinkName;
         
         [Obsolete("ProvidesChassisName has been renamed to ProvidesLinkName")]
-        public static readonly AttributeTag ProvidesChassisName = (AttributeTag)AttributeTagID.Base2ItemProvidesLinkName;
+        public static readonly AttributeTag ProvidesChassisName = (AttributeTag)AttributeTagID.ProvidesLinkName;
 
-        public static readonly AttributeTag SlotNumber = (AttributeTag)AttributeTagID.Base1ItemSlotNum;
+        public static readonly AttributeTag SlotNumber = (AttributeTag)AttributeTagID.SlotNumber;
 
-        public static readonly AttributeTag ProvidesNumSlots = (AttributeTag)AttributeTagID.Base1ItemProvidesNumSlots;
+        public static readonly AttributeTag ProvidesNumSlots = (AttributeTag)AttributeTagID.ProvidesNumSlots;
         
         [Obsolete("NumberOfSlots has been renamed to ProvidesNumSlots")]
-        public static readonly AttributeTag NumberOfSlots = (AttributeTag)AttributeTagID.Base1ItemProvidesNumSlots;
+        public static readonly AttributeTag NumberOfSlots = (AttributeTag)AttributeTagID.NumberOfSlots;
         
-        public static readonly AttributeTag ConnectsToNumSlots = (AttributeTag)AttributeTagID.Base2ItemConnectsToNumSlots;
+        public static readonly AttributeTag ConnectsToNumSlots = (AttributeTag)AttributeTagID.ConnectsToNumSlots;
         
-        public static readonly AttributeTag ProvidesFirstSlotNumber = (AttributeTag)AttributeTagID.Base2ItemProvidesFirstSlotNum;
+        public static readonly AttributeTag ProvidesFirstSlotNumber = (AttributeTag)AttributeTagID.FirstSlotNumber;
         [Obsolete("FirstSlotNumber has been renamed to ProvidesFirstSlotNumber")]
-        public static readonly AttributeTag FirstSlotNumber = (AttributeTag)AttributeTagID.Base2ItemProvidesFirstSlotNum;
+        public static readonly AttributeTag FirstSlotNumber = (AttributeTag)AttributeTagID.FirstSlotNumber;
 
-        public static readonly AttributeTag FirmwareRevision = (AttributeTag)AttributeTagID.Base2ItemFirmwareRev;
-        public static readonly AttributeTag SupportCalAny = (AttributeTag)AttributeTagID.Base2ItemSupportCalAny;
-        public static readonly AttributeTag CalIntSupport = (AttributeTag)AttributeTagID.Base1ItemCalIntSupport;
-        public static readonly AttributeTag CalIntLastTime = (AttributeTag)AttributeTagID.Base1ItemCalIntLast;
-        public static readonly AttributeTag CalIntLastTempC = (AttributeTag)AttributeTagID.Base1ItemCalIntLastTempC;
+        public static readonly AttributeTag FirmwareRevision = (AttributeTag)AttributeTagID.FirmwareRevision;
+        public static readonly AttributeTag SupportCalAny = (AttributeTag)AttributeTagID.SupportCalAny;
+        public static readonly AttributeTag CalIntSupport = (AttributeTag)AttributeTagID.CalIntSupport;
+        public static readonly AttributeTag CalIntLastTime = (AttributeTag)AttributeTagID.CalIntLastTime;
+        public static readonly AttributeTag CalIntLastTempC = (AttributeTag)AttributeTagID.CalIntLastTempC;
         /// <summary>
         /// This name maps to Base1ItemCalIntNext, which has no non-obsolete name in this list.
         /// </summary>
         [Obsolete("CalIntExpire is no longer supported")]
-        public static readonly AttributeTag CalIntExpire = (AttributeTag)AttributeTagID.Base1ItemCalIntNext;
-        public static readonly AttributeTag CalExtSupport = (AttributeTag)AttributeTagID.Base1ItemCalExtSupport;
-        public static readonly AttributeTag CalExtLastTime = (AttributeTag)AttributeTagID.Base1ItemCalExtLast;
+        public static readonly AttributeTag CalIntExpire = (AttributeTag)AttributeTagID.CalIntExpire;
+        public static readonly AttributeTag CalExtSupport = (AttributeTag)AttributeTagID.CalExtSupport;
+        public static readonly AttributeTag CalExtLastTime = (AttributeTag)AttributeTagID.CalExtLastTime;
         [Obsolete("CalExtLastAdjustTime has been renamed to CalExtLastTime")]
-        public static readonly AttributeTag CalExtLastAdjustTime = (AttributeTag)AttributeTagID.Base1ItemCalExtLast;
+        public static readonly AttributeTag CalExtLastAdjustTime = (AttributeTag)AttributeTagID.CalExtLastTime;
         [Obsolete("CalExtLastVerifyOrAdjustTime is no longer supported")]
-        public static readonly AttributeTag CalExtLastVerifyOrAdjustTime = (AttributeTag)AttributeTagID.Base2ItemCalExtLastVerAdj;
-        public static readonly AttributeTag CalExtLastTempC = (AttributeTag)AttributeTagID.Base1ItemCalExtLastTempC;
+        public static readonly AttributeTag CalExtLastVerifyOrAdjustTime = (AttributeTag)AttributeTagID.CalExtLastVerifyOrAdjustTime;
+        public static readonly AttributeTag CalExtLastTempC = (AttributeTag)AttributeTagID.CalExtLastTempC;
         [Obsolete("CalExtLastAdjustTempC has been renamed to CalExtLastTempC")]
-        public static readonly AttributeTag CalExtLastAdjustTempC = (AttributeTag)AttributeTagID.Base1ItemCalExtLastTempC;
-        public static readonly AttributeTag CalExtNextTime = (AttributeTag)AttributeTagID.Base1ItemCalExtNext;
+        public static readonly AttributeTag CalExtLastAdjustTempC = (AttributeTag)AttributeTagID.CalExtLastTempC;
+        public static readonly AttributeTag CalExtNextTime = (AttributeTag)AttributeTagID.CalExtNextTime;
         [Obsolete("CalExtExpire has been renamed to CalExtNextTime")]
-        public static readonly AttributeTag CalExtExpire = (AttributeTag)AttributeTagID.Base1ItemCalExtNext;
-        public static readonly AttributeTag CalExtRecommendedInterval = (AttributeTag)AttributeTagID.Base2ItemCalExtRecInterval;
+        public static readonly AttributeTag CalExtExpire = (AttributeTag)AttributeTagID.CalExtExpire;
+        public static readonly AttributeTag CalExtRecommendedInterval = (AttributeTag)AttributeTagID.CalExtRecommendedInterval;
         [Obsolete("CalExtUserInterval is no longer supported")]
-        public static readonly AttributeTag CalExtUserInterval = (AttributeTag)AttributeTagID.Base2ItemCalExtUserInterval;
-        public static readonly AttributeTag CalMiscComments = (AttributeTag)AttributeTagID.Base2ItemCalMiscComments;
-        public static readonly AttributeTag CalExtSupportsWrite = (AttributeTag)AttributeTagID.Base2ItemCalExtSupportsWrite;
+        public static readonly AttributeTag CalExtUserInterval = (AttributeTag)AttributeTagID.CalExtUserInterval;
+        public static readonly AttributeTag CalMiscComments = (AttributeTag)AttributeTagID.CalMiscComments;
+        public static readonly AttributeTag CalExtSupportsWrite = (AttributeTag)AttributeTagID.CalExtSupportsWrite;
         [Obsolete("CalExtSupportsPassword is no longer supported")]
-        public static readonly AttributeTag CalExtSupportsPassword = (AttributeTag)AttributeTagID.Base2ItemCalExtSupportsPassword;
-        public static readonly AttributeTag CalExtPassword = (AttributeTag)AttributeTagID.Base2ItemCalExtPassword;
-        public static readonly AttributeTag CalExtNewPassword = (AttributeTag)AttributeTagID.Base2ItemCalExtNewPassword;
+        public static readonly AttributeTag CalExtSupportsPassword = (AttributeTag)AttributeTagID.CalExtSupportsPassword;
+        public static readonly AttributeTag CalExtPassword = (AttributeTag)AttributeTagID.CalExtPassword;
+        public static readonly AttributeTag CalExtNewPassword = (AttributeTag)AttributeTagID.CalExtNewPassword;
 
-        public static readonly AttributeTag PciPxiBus = (AttributeTag)AttributeTagID.Base1ItemPciBus;
-        public static readonly AttributeTag PciPxiDevice = (AttributeTag)AttributeTagID.Base1ItemPciDevice;
-        public static readonly AttributeTag PciPxiFunction = (AttributeTag)AttributeTagID.Base1ItemPciFunction;
-        public static readonly AttributeTag PciPxiLWidthActual = (AttributeTag)AttributeTagID.Base2ItemPciPxiLWidthActual;
-        public static readonly AttributeTag PciPxiLWidthMax = (AttributeTag)AttributeTagID.Base2ItemPciPxiLWidthMax;
-        public static readonly AttributeTag PciPxiLWidthSlot = (AttributeTag)AttributeTagID.Base2ItemPciPxiLWidthSlot;
-        public static readonly AttributeTag PciPxiTrigBusNumber = (AttributeTag)AttributeTagID.Base2ItemPciPxiTrigBusNumber;
-        public static readonly AttributeTag UsbInterface = (AttributeTag)AttributeTagID.Base1ItemUsbInterface;
-        public static readonly AttributeTag TcpPrimaryHostname = (AttributeTag)AttributeTagID.Base2ItemTcpPriHostname;
-        public static readonly AttributeTag TcpNumberOfAddr = (AttributeTag)AttributeTagID.Base2ItemTcpNumAddr;
+        public static readonly AttributeTag PciPxiBus = (AttributeTag)AttributeTagID.PciPxiBus;
+        public static readonly AttributeTag PciPxiDevice = (AttributeTag)AttributeTagID.PciPxiDevice;
+        public static readonly AttributeTag PciPxiFunction = (AttributeTag)AttributeTagID.PciPxiFunction;
+        public static readonly AttributeTag PciPxiLWidthActual = (AttributeTag)AttributeTagID.PciPxiLWidthActual;
+        public static readonly AttributeTag PciPxiLWidthMax = (AttributeTag)AttributeTagID.PciPxiLWidthMax;
+        public static readonly AttributeTag PciPxiLWidthSlot = (AttributeTag)AttributeTagID.PciPxiLWidthSlot;
+        public static readonly AttributeTag PciPxiTrigBusNumber = (AttributeTag)AttributeTagID.PciPxiTrigBusNumber;
+        public static readonly AttributeTag UsbInterface = (AttributeTag)AttributeTagID.UsbInterface;
+        public static readonly AttributeTag TcpPrimaryHostname = (AttributeTag)AttributeTagID.TcpPrimaryHostname;
+        public static readonly AttributeTag TcpNumberOfAddr = (AttributeTag)AttributeTagID.TcpNumberOfAddr;
         /// <summary>
         /// Names ending in 0 refer to the first entry of an indexed group. Later entries can be
         /// reached by adding an offset with the + operator, and that offset must stay below 4096.
         /// </summary>
-        public static readonly AttributeTag TcpAddrIP0 = (AttributeTag)AttributeTagID.Base2ItemTcpAddrIP0;
-        public static readonly AttributeTag TcpDefaultPrimaryMAC = (AttributeTag)AttributeTagID.Base2ItemTcpDefaultPriMac;
+        public static readonly AttributeTag TcpAddrIP0 = (AttributeTag)AttributeTagID.TcpAddrIP0;
+        public static readonly AttributeTag TcpDefaultPrimaryMAC = (AttributeTag)AttributeTagID.TcpDefaultPrimaryMAC;
 
         [Obsolete("TcpPrimaryMAC has been renamed to TcpDefaultPrimaryMAC")]
-        public static readonly AttributeTag TcpPrimaryMAC = (AttributeTag)AttributeTagID.Base2ItemTcpDefaultPriMac;
+        public static readonly AttributeTag TcpPrimaryMAC = (AttributeTag)AttributeTagID.TcpPrimaryMAC;
 
-        public static readonly AttributeTag TcpCanMergeUsingMAC = (AttributeTag)AttributeTagID.Base2ItemTcpCanMergeUsingMac;
-        public static readonly AttributeTag GpibPrimary = (AttributeTag)AttributeTagID.Base2ItemGpibPrimary;
-        public static readonly AttributeTag GpibSecondary = (AttributeTag)AttributeTagID.Base2ItemGpibSecondary;
-        public static readonly AttributeTag SerialPortBinding = (AttributeTag)AttributeTagID.Base1ItemSerialPortBinding;
+        public static readonly AttributeTag TcpCanMergeUsingMAC = (AttributeTag)AttributeTagID.TcpCanMergeUsingMAC;
+        public static readonly AttributeTag GpibPrimary = (AttributeTag)AttributeTagID.GpibPrimary;
+        public static readonly AttributeTag GpibSecondary = (AttributeTag)AttributeTagID.GpibSecondary;
+        public static readonly AttributeTag SerialPortBinding = (AttributeTag)AttributeTagID.SerialPortBinding;
 
-        public static readonly AttributeTag NumberOfDrivers = (AttributeTag)AttributeTagID.Base1ItemNumDrivers;
-        public static readonly AttributeTag DriverItemName0 = (AttributeTag)AttributeTagID.Base1Item0DriverItemName;
-        public static readonly AttributeTag DriverWeight0 = (AttributeTag)AttributeTagID.Base2Item0DriverWeight;
-        public static readonly AttributeTag DriverProgName0 = (AttributeTag)AttributeTagID.Base1Item0DriverProgName;
-        public static readonly AttributeTag DriverUserAlias0 = (AttributeTag)AttributeTagID.Base1Item0DriverUserAlias;
-        public static readonly AttributeTag DriverUniqueID0 = (AttributeTag)AttributeTagID.Base1Item0DriverUniqueID;
-        public static readonly AttributeTag DriverSysapiSchema0 = (AttributeTag)AttributeTagID.Base2Item0DriverSysApiSchema;
+        public static readonly AttributeTag NumberOfDrivers = (AttributeTag)AttributeTagID.NumberOfDrivers;
+        public static readonly AttributeTag DriverItemName0 = (AttributeTag)AttributeTagID.DriverItemName0;
+        public static readonly AttributeTag DriverWeight0 = (AttributeTag)AttributeTagID.DriverWeight0;
+        public static readonly AttributeTag DriverProgName0 = (AttributeTag)AttributeTagID.DriverProgName0;
+        public static readonly AttributeTag DriverUserAlias0 = (AttributeTag)AttributeTagID.DriverUserAlias0;
+        public static readonly AttributeTag DriverUniqueID0 = (AttributeTag)AttributeTagID.DriverUniqueID0;
+        public static readonly AttributeTag DriverSysapiSchema0 = (AttributeTag)AttributeTagID.DriverSysapiSchema0;
 
-        public static readonly AttributeTag HasDriver = (AttributeTag)AttributeTagID.Base1ItemHasDriver;
-        public static readonly AttributeTag IsPresentStatus = (AttributeTag)AttributeTagID.Base1ItemIsPresentStatus;
+        public static readonly AttributeTag HasDriver = (AttributeTag)AttributeTagID.HasDriver;
+        public static readonly AttributeTag IsPresentStatus = (AttributeTag)AttributeTagID.IsPresentStatus;
 
-        public static readonly AttributeTag ItemHasService = (AttributeTag)AttributeTagID.Base2ItemHasService;
-        public static readonly AttributeTag NumberOfServices = (AttributeTag)AttributeTagID.Base2ItemNumServices;
-        public static readonly AttributeTag ServiceType0 = (AttributeTag)AttributeTagID.Base2Item0ServiceType;
+        public static readonly AttributeTag ItemHasService = (AttributeTag)AttributeTagID.ItemHasService;
+        public static readonly AttributeTag NumberOfServices = (AttributeTag)AttributeTagID.NumberOfServices;
+        public static readonly AttributeTag ServiceType0 = (AttributeTag)AttributeTagID.ServiceType0;
 
-        public static readonly AttributeTag SystemDeviceClass = (AttributeTag)AttributeTagID.Base2ItemDeviceClass;
-        public static readonly AttributeTag SystemUserComment = (AttributeTag)AttributeTagID.Base2ItemUserComment;
+        public static readonly AttributeTag SystemDeviceClass = (AttributeTag)AttributeTagID.SystemDeviceClass;
+        public static readonly AttributeTag SystemUserComment = (AttributeTag)AttributeTagID.SystemUserComment;
 
-        public static readonly AttributeTag LastSystemShutdown = (AttributeTag)AttributeTagID.Base2ItemLastSystemShutdown;
+        public static readonly AttributeTag LastSystemShutdown = (AttributeTag)AttributeTagID.LastSystemShutdown;
 
-        public static readonly AttributeTag NumSyncConnections = (AttributeTag)AttributeTagID.Base2ItemNumSyncConnections;
-        public static readonly AttributeTag ConnectsToSyncTypes = (AttributeTag)AttributeTagID.Base2ItemConnectsToSyncTypes;
-        public static readonly AttributeTag ConnectsToSyncNames = (AttributeTag)AttributeTagID.Base2ItemConnectsToSyncNames;
-        public static readonly AttributeTag ProvidesSyncType = (AttributeTag)AttributeTagID.Base2ItemProvidesSyncType;
-        public static readonly AttributeTag ProvidesSyncName = (AttributeTag)AttributeTagID.Base2ItemProvidesSyncName;
-        public static readonly AttributeTag NumSyncLines = (AttributeTag)AttributeTagID.Base2ItemNumSyncLines;
-        public static readonly AttributeTag StaticSyncReservations = (AttributeTag)AttributeTagID.Base2ItemStaticSyncReservations;
+        public static readonly AttributeTag NumSyncConnections = (AttributeTag)AttributeTagID.NumSyncConnections;
+        public static readonly AttributeTag ConnectsToSyncTypes = (AttributeTag)AttributeTagID.ConnectsToSyncTypes;
+        public static readonly AttributeTag ConnectsToSyncNames = (AttributeTag)AttributeTagID.ConnectsToSyncNames;
+        public static readonly AttributeTag ProvidesSyncType = (AttributeTag)AttributeTagID.ProvidesSyncType;
+        public static readonly AttributeTag ProvidesSyncName = (AttributeTag)AttributeTagID.ProvidesSyncName;
+        public static readonly AttributeTag NumSyncLines = (AttributeTag)AttributeTagID.NumSyncLines;
+        public static readonly AttributeTag StaticSyncReservations = (AttributeTag)AttributeTagID.StaticSyncReservations;
 
-        public static readonly AttributeTag FirmwareSupportUpdate = (AttributeTag)AttributeTagID.Base2ItemFirmwareSupportUpdate;
-        public static readonly AttributeTag FirmwareFilePattern = (AttributeTag)AttributeTagID.Base2ItemFirmwareFilePattern;
-        public static readonly AttributeTag FirmwareAvailVerCount = (AttributeTag)AttributeTagID.Base2ItemFirmwareAvailCount;
-        public static readonly AttributeTag FirmwareAvailVer0 = (AttributeTag)AttributeTagID.Base2ItemFirmwareAvailVers0;
+        public static readonly AttributeTag FirmwareSupportUpdate = (AttributeTag)AttributeTagID.FirmwareSupportUpdate;
+        public static readonly AttributeTag FirmwareFilePattern = (AttributeTag)AttributeTagID.FirmwareFilePattern;
+        public static readonly AttributeTag FirmwareAvailVerCount = (AttributeTag)AttributeTagID.FirmwareAvailVerCount;
+        public static readonly AttributeTag FirmwareAvailVer0 = (AttributeTag)AttributeTagID.FirmwareAvailVer0;
 
-        public static readonly AttributeTag OperatingSystemArch = (AttributeTag)AttributeTagID.Base2ItemOperatingSystemArch;
-        public static readonly AttributeTag OperatingSystemVersion = (AttributeTag)AttributeTagID.Base2ItemOperatingSystemVersion;
-        public static readonly AttributeTag OperatingSystemDesc = (AttributeTag)AttributeTagID.Base2ItemOperatingSystemDesc;
-        public static readonly AttributeTag SystemBootTime = (AttributeTag)AttributeTagID.Base2ItemSystemBootTime;
-        public static readonly AttributeTag SystemBootSafeMode = (AttributeTag)AttributeTagID.Base2ItemSystemBootSafemode;
-        public static readonly AttributeTag SystemBootDetails = (AttributeTag)AttributeTagID.Base2ItemSystemBootDetails;
+        public static readonly AttributeTag OperatingSystemArch = (AttributeTag)AttributeTagID.OperatingSystemArch;
+        public static readonly AttributeTag OperatingSystemVersion = (AttributeTag)AttributeTagID.OperatingSystemVersion;
+        public static readonly AttributeTag OperatingSystemDesc = (AttributeTag)AttributeTagID.OperatingSystemDesc;
+        public static readonly AttributeTag SystemBootTime = (AttributeTag)AttributeTagID.SystemBootTime;
+        public static readonly AttributeTag SystemBootSafeMode = (AttributeTag)AttributeTagID.SystemBootSafeMode;
+        public static readonly AttributeTag SystemBootDetails = (AttributeTag)AttributeTagID.SystemBootDetails;
 
-        public static readonly AttributeTag DriverSupportRenameAlias0 = (AttributeTag)AttributeTagID.Base2Item0DriverSupportRenameAlias;
+        public static readonly AttributeTag DriverSupportRenameAlias0 = (AttributeTag)AttributeTagID.SupportRenameAlias;
         [Obsolete("SupportRenameAlias has been renamed to DriverSupportRenameAlias0")]
-        public static readonly AttributeTag SupportRenameAlias = (AttributeTag)AttributeTagID.Base2Item0DriverSupportRenameAlias;
+        public static readonly AttributeTag SupportRenameAlias = (AttributeTag)AttributeTagID.SupportRenameAlias;
 
-        public static readonly AttributeTag SupportDeviceReset = (AttributeTag)AttributeTagID.Base2ItemSupportDeviceReset;
-        public static readonly AttributeTag SupportSelfTest = (AttributeTag)AttributeTagID.Base2ItemSupportSelfTest;
+        public static readonly AttributeTag SupportDeviceReset = (AttributeTag)AttributeTagID.SupportDeviceReset;
+        public static readonly AttributeTag SupportSelfTest = (AttributeTag)AttributeTagID.SupportSelfTest;
 
-        public static readonly AttributeTag SystemCpuMaxSpeed = (AttributeTag)AttributeTagID.Base2ItemSysCpuMaxSpeed;
-        public static readonly AttributeTag SystemCpuCount = (AttributeTag)AttributeTagID.Base2ItemSysCpuCount;
-        public static readonly AttributeTag SystemCpuLoadTotal0 = (AttributeTag)AttributeTagID.Base2ItemSysCpu0LoadTotal;
-        public static readonly AttributeTag SystemCpuLoadIntr0 = (AttributeTag)AttributeTagID.Base2ItemSysCpu0LoadInterrupt;
+        public static readonly AttributeTag SystemCpuMaxSpeed = (AttributeTag)AttributeTagID.SystemCpuMaxSpeed;
+        public static readonly AttributeTag SystemCpuCount = (AttributeTag)AttributeTagID.SystemCpuCount;
+        public static readonly AttributeTag SystemCpuLoadTotal0 = (AttributeTag)AttributeTagID.SystemCpuLoadTotal0;
+        public static readonly AttributeTag SystemCpuLoadIntr0 = (AttributeTag)AttributeTagID.SystemCpuLoadIntr0;
 
-        public static readonly AttributeTag SensorVoltCount = (AttributeTag)AttributeTagID.Base2ItemSensorVoltCount;
-        public static readonly AttributeTag SensorVoltName0 = (AttributeTag)AttributeTagID.Base2ItemSensorVolt0Name;
-        public static readonly AttributeTag SensorVoltReading0 = (AttributeTag)AttributeTagID.Base2ItemSensorVolt0Reading;
-        public static readonly AttributeTag SensorVoltNominal0 = (AttributeTag)AttributeTagID.Base2ItemSensorVolt0Nominal;
-        public static readonly AttributeTag SensorVoltLowerCritical0 = (AttributeTag)AttributeTagID.Base2ItemSensorVolt0LowerCritical;
-        public static readonly AttributeTag SensorVoltUpperCritical0 = (AttributeTag)AttributeTagID.Base2ItemSensorVolt0UpperCritical;
+        public static readonly AttributeTag SensorVoltCount = (AttributeTag)AttributeTagID.SensorVoltCount;
+        public static readonly AttributeTag SensorVoltName0 = (AttributeTag)AttributeTagID.SensorVoltName0;
+        public static readonly AttributeTag SensorVoltReading0 = (AttributeTag)AttributeTagID.SensorVoltReading0;
+        public static readonly AttributeTag SensorVoltNominal0 = (AttributeTag)AttributeTagID.SensorVoltNominal0;
+        public static readonly AttributeTag SensorVoltLowerCritical0 = (AttributeTag)AttributeTagID.SensorVoltLowerCritical0;
+        public static readonly AttributeTag SensorVoltUpperCritical0 = (AttributeTag)AttributeTagID.SensorVoltUpperCritical0;
 
-        public static readonly AttributeTag SensorFanCount = (AttributeTag)AttributeTagID.Base2ItemSensorFanCount;
-        public static readonly AttributeTag SensorFanName0 = (AttributeTag)AttributeTagID.Base2ItemSensorFan0Name;
-        public static readonly AttributeTag SensorFanReading0 = (AttributeTag)AttributeTagID.Base2ItemSensorFan0Reading;
+        public static readonly AttributeTag SensorFanCount = (AttributeTag)AttributeTagID.SensorFanCount;
+        public static readonly AttributeTag SensorFanName0 = (AttributeTag)AttributeTagID.SensorFanName0;
+        public static readonly AttributeTag SensorFanReading0 = (AttributeTag)AttributeTagID.SensorFanReading0;
 
-        public static readonly AttributeTag SensorTempCount = (AttributeTag)AttributeTagID.Base2ItemSensorTempCount;
-        public static readonly AttributeTag SensorTempName0 = (AttributeTag)AttributeTagID.Base2ItemSensorTemp0Name;
-        public static readonly AttributeTag SensorTempReading0 = (AttributeTag)AttributeTagID.Base1ItemSensorTemp0Reading;
+        public static readonly AttributeTag SensorTempCount = (AttributeTag)AttributeTagID.SensorTempCount;
+        public static readonly AttributeTag SensorTempName0 = (AttributeTag)AttributeTagID.SensorTempName0;
+        public static readonly AttributeTag SensorTempReading0 = (AttributeTag)AttributeTagID.SensorTempReading0;
         [Obsolete("CurrentTempC has been renamed to SensorTempReading0")]
-        public static readonly AttributeTag CurrentTempC = (AttributeTag)AttributeTagID.Base1ItemSensorTemp0Reading;
-        public static readonly AttributeTag SensorTempLowerCritical0 = (AttributeTag)AttributeTagID.Base2ItemSensorTemp0LowerCritical;
-        public static readonly AttributeTag SensorTempUpperCritical0 = (AttributeTag)AttributeTagID.Base2ItemSensorTemp0UpperCritical;
+        public static readonly AttributeTag CurrentTempC = (AttributeTag)AttributeTagID.CurrentTempC;
+        public static readonly AttributeTag SensorTempLowerCritical0 = (AttributeTag)AttributeTagID.SensorTempLowerCritical0;
+        public static readonly AttributeTag SensorTempUpperCritical0 = (AttributeTag)AttributeTagID.SensorTempUpperCritical0;
 
-        public static readonly AttributeTag UniqueAliasRequired = (AttributeTag)AttributeTagID.Base2ItemUniqueAliasRequired;
-        public static readonly AttributeTag RegiInterfacePath = (AttributeTag)AttributeTagID.Base2ItemRegiInterfacePath;
-        public static readonly AttributeTag TcpSupportUpdateSystemSettings = (AttributeTag)AttributeTagID.Base2ItemTcpSupportUpdateSystemSettings;
-        public static readonly AttributeTag SupportItemDelete = (AttributeTag)AttributeTagID.Base2ItemSupportItemDelete;
-        public static readonly AttributeTag OperationalState = (AttributeTag)AttributeTagID.Base2ItemOperationalState;
-        public static readonly AttributeTag OrderablePartNumber = (AttributeTag)AttributeTagID.Base2ItemOrderablePartNumber;
-        public static readonly AttributeTag HardwareRevision = (AttributeTag)AttributeTagID.Base2ItemHardwareRevision;
-        public static readonly AttributeTag LifetimePowerOnHours = (AttributeTag)AttributeTagID.Base2ItemLifetimePowerOnHours;
-        public static readonly AttributeTag PciPxiClock10 = (AttributeTag)AttributeTagID.Base2ItemPciPxiClock10;
-        public static readonly AttributeTag PciPxiLSpeedMax = (AttributeTag)AttributeTagID.Base2ItemPciPxiLSpeedMax;
-        public static readonly AttributeTag PciPxiLSpeedActual = (AttributeTag)AttributeTagID.Base2ItemPciPxiLSpeedActual;
-        public static readonly AttributeTag SlotOffsetLeft = (AttributeTag)AttributeTagID.Base2ItemSlotOffsetLeft;
-        public static readonly AttributeTag PhysElementLedCount = (AttributeTag)AttributeTagID.Base2ItemPhysElementLedCount;
-        public static readonly AttributeTag PhysElementLedName0 = (AttributeTag)AttributeTagID.Base2ItemPhysElementLed0Name;
-        public static readonly AttributeTag PhysElementLedState0 = (AttributeTag)AttributeTagID.Base2ItemPhysElementLed0State;
-        public static readonly AttributeTag PhysElementSwitchCount = (AttributeTag)AttributeTagID.Base2ItemPhysElementSwitchCount;
-        public static readonly AttributeTag PhysElementSwitchName0 = (AttributeTag)AttributeTagID.Base2ItemPhysElementSwitch0Name;
-        public static readonly AttributeTag PhysElementSwitchState0 = (AttributeTag)AttributeTagID.Base2ItemPhysElementSwitch0State;
-        public static readonly AttributeTag IconIdentifier = (AttributeTag)AttributeTagID.Base2ItemIconIdentifier;
-        public static readonly AttributeTag SystemCpuSpeed0 = (AttributeTag)AttributeTagID.Base2ItemSysCpu0Speed;
-        public static readonly AttributeTag SystemCpuModelName = (AttributeTag)AttributeTagID.Base2ItemSysCpuModelName;
-        public static readonly AttributeTag SystemCpuSteppingRevision = (AttributeTag)AttributeTagID.Base2ItemSysCpuSteppingRev;
-        public static readonly AttributeTag SupportDeviceResetModes = (AttributeTag)AttributeTagID.Base2ItemSupportDeviceResetModes;
-        public static readonly AttributeTag SupportSelfTestModes = (AttributeTag)AttributeTagID.Base2ItemSupportSelfTestModes;
-        public static readonly AttributeTag SensorVoltHealthState0 = (AttributeTag)AttributeTagID.Base2ItemSensorVolt0HealthState;
-        public static readonly AttributeTag SensorFanHealthState0 = (AttributeTag)AttributeTagID.Base2ItemSensorFan0HealthState;
-        public static readonly AttributeTag SensorTempHealthState0 = (AttributeTag)AttributeTagID.Base2ItemSensorTemp0HealthState;
-        public static readonly AttributeTag CoolingHealthSummary = (AttributeTag)AttributeTagID.Base2ItemCoolingHealthSummary;
-        public static readonly AttributeTag ProvidesPciPxiLWidthSlot0 = (AttributeTag)AttributeTagID.Base2ItemProvidesPciPxiLWidthSlot0;
-        public static readonly AttributeTag ProvidesPciPxiLSpeedSlot0 = (AttributeTag)AttributeTagID.Base2ItemProvidesPciPxiLSpeedSlot0;
+        public static readonly AttributeTag UniqueAliasRequired = (AttributeTag)AttributeTagID.UniqueAliasRequired;
+        public static readonly AttributeTag RegiInterfacePath = (AttributeTag)AttributeTagID.RegiInterfacePath;
+        public static readonly AttributeTag TcpSupportUpdateSystemSettings = (AttributeTag)AttributeTagID.TcpSupportUpdateSystemSettings;
+        public static readonly AttributeTag SupportItemDelete = (AttributeTag)AttributeTagID.SupportItemDelete;
+        public static readonly AttributeTag OperationalState = (AttributeTag)AttributeTagID.OperationalState;
+        public static readonly AttributeTag OrderablePartNumber = (AttributeTag)AttributeTagID.OrderablePartNumber;
+        public static readonly AttributeTag HardwareRevision = (AttributeTag)AttributeTagID.HardwareRevision;
+        public static readonly AttributeTag LifetimePowerOnHours = (AttributeTag)AttributeTagID.LifetimePowerOnHours;
+        public static readonly AttributeTag PciPxiClock10 = (AttributeTag)AttributeTagID.PciPxiClock10;
+        public static readonly AttributeTag PciPxiLSpeedMax = (AttributeTag)AttributeTagID.PciPxiLSpeedMax;
+        public static readonly AttributeTag PciPxiLSpeedActual = (AttributeTag)AttributeTagID.PciPxiLSpeedActual;
+        public static readonly AttributeTag SlotOffsetLeft = (AttributeTag)AttributeTagID.SlotOffsetLeft;
+        public static readonly AttributeTag PhysElementLedCount = (AttributeTag)AttributeTagID.PhysElementLedCount;
+        public static readonly AttributeTag PhysElementLedName0 = (AttributeTag)AttributeTagID.PhysElementLedName0;
+        public static readonly AttributeTag PhysElementLedState0 = (AttributeTag)AttributeTagID.PhysElementLedState0;
+        public static readonly AttributeTag PhysElementSwitchCount = (AttributeTag)AttributeTagID.PhysElementSwitchCount;
+        public static readonly AttributeTag PhysElementSwitchName0 = (AttributeTag)AttributeTagID.PhysElementSwitchName0;
+        public static readonly AttributeTag PhysElementSwitchState0 = (AttributeTag)AttributeTagID.PhysElementSwitchState0;
+        public static readonly AttributeTag IconIdentifier = (AttributeTag)AttributeTagID.IconIdentifier;
+        public static readonly AttributeTag SystemCpuSpeed0 = (AttributeTag)AttributeTagID.SystemCpuSpeed0;
+        public static readonly AttributeTag SystemCpuModelName = (AttributeTag)AttributeTagID.SystemCpuModelName;
+        public static readonly AttributeTag SystemCpuSteppingRevision = (AttributeTag)AttributeTagID.SystemCpuSteppingRevision;
+        public static readonly AttributeTag SupportDeviceResetModes = (AttributeTag)AttributeTagID.SupportDeviceResetModes;
+        public static readonly AttributeTag SupportSelfTestModes = (AttributeTag)AttributeTagID.SupportSelfTestModes;
+        public static readonly AttributeTag SensorVoltHealthState0 = (AttributeTag)AttributeTagID.SensorVoltHealthState0;
+        public static readonly AttributeTag SensorFanHealthState0 = (AttributeTag)AttributeTagID.SensorFanHealthState0;
+        public static readonly AttributeTag SensorTempHealthState0 = (AttributeTag)AttributeTagID.SensorTempHealthState0;
+        public static readonly AttributeTag CoolingHealthSummary = (AttributeTag)AttributeTagID.CoolingHealthSummary;
+        public static readonly AttributeTag ProvidesPciPxiLWidthSlot0 = (AttributeTag)AttributeTagID.ProvidesPciPxiLWidthSlot0;
+        public static readonly AttributeTag ProvidesPciPxiLSpeedSlot0 = (AttributeTag)AttributeTagID.ProvidesPciPxiLSpeedSlot0;
 
         /// <summary>
         /// Zero is reserved as the empty tag; a default-constructed AttributeTag equals None.
