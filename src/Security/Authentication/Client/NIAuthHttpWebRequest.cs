@@ -38,6 +38,12 @@ namespace NationalInstruments.Security.Authentication.Client
             set { _request.Headers = value; }
         }
 
+        public CookieContainer CookieContainer
+        {
+            get { return _request.CookieContainer; }
+            set { _request.CookieContainer = value; }
+        }
+
         public override Uri RequestUri
         {
             get { return _request.RequestUri; }

@@ -396,6 +396,7 @@ namespace NationalInstruments.Security.Authentication.Client
                                 // When there is no exception the status is read from the response;
                                 // a null response is reported as ServiceUnavailable.
                                 status = WebRequestReflectionUtils.GetStatusCode(resp);
+                                resp.Close();
                             }
                             else
                             {
@@ -528,7 +529,8 @@ namespace NationalInstruments.Security.Authentication.Client
                             // Only a WebException is caught here; other exceptions from
                             // EndGetResponse are not turned into a status and the handler is not
                             // called.
-                            status = WebRequestReflectionUtils.GetStatusCode(reqState.request.EndGetResponse(result));
+                            using (WebResponse response = reqState.request.EndGetResponse(result))
+                                status = WebRequestReflectionUtils.GetStatusCode(response);
                         }
                         catch (WebException ex)
                         {

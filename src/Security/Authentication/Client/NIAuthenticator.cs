@@ -833,6 +833,8 @@ namespace NationalInstruments.Security.Authentication.Client
     {
       ReadCompletedEventArgs e = (state as ReadCompletedEventArgs);
       (e.UserState as RequestState).callback.Invoke(this, e);
+      if (e.Response != null)
+        e.Response.Close();
     }
 
     private static void RequestCallback(IAsyncResult ar)
@@ -1132,7 +1134,7 @@ namespace NationalInstruments.Security.Authentication.Client
         {
           try
           {
-            req.EndGetResponse(ar);
+            req.EndGetResponse(ar).Close();
           }
           catch (Exception)
           {
