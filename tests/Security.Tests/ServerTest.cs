@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Reflection;
+using System.Threading;
 using System.Threading.Tasks;
 using NationalInstruments.Security.Authentication.Client;
 using Stubs.DeviceServer;
@@ -40,7 +42,17 @@ namespace Security.Tests
         protected static T Await<T>(Action<Action<T>> start)
         {
             var done = new TaskCompletionSource<T>();
-            Task.Run(() => start(value => done.TrySetResult(value)));
+            Task.Run(() =>
+            {
+                try
+                {
+                    start(value => done.TrySetResult(value));
+                }
+                catch (Exception e)
+                {
+                    done.TrySetException(e);
+                }
+            });
             Assert.True(done.Task.Wait(Timeout), "no completion within the timeout");
             return done.Task.Result;
         }
@@ -54,7 +66,18 @@ namespace Security.Tests
                 auth.LoginAsync();
             });
             Assert.Equal(System.Net.HttpStatusCode.OK, result.Code);
+            Idle(auth);
             return auth;
+        }
+
+        /// <summary>
+        /// Waits until the authenticator has marked its operation done, which it does only after
+        /// the completion event has run.
+        /// </summary>
+        protected static void Idle(NIAuthenticator auth)
+        {
+            var busy = typeof(NIAuthenticator).GetField("_operationInProgress", BindingFlags.NonPublic | BindingFlags.Instance);
+            Assert.True(SpinWait.SpinUntil(() => (int)busy.GetValue(auth) == 0, Timeout));
         }
     }
 }

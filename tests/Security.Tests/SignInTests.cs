@@ -75,6 +75,7 @@ namespace Security.Tests
             Assert.Equal(new[] { "GetSystemConfiguration" }, update.OldPermissions.Select(p => p.Name));
             Assert.Contains("SetSystemConfiguration", update.NewPermissions.Select(p => p.Name));
 
+            Idle(auth);
             Server.DropSessions();
             var logout = new BlockingCollection<LogoutCompletedEventArgs>();
             auth.LogoutCompleted += (s, e) => logout.Add(e);

@@ -100,6 +100,7 @@ namespace NationalInstruments.Config.Certificates
 				}
 				Stream respStream = webResponse.GetResponseStream();
 				XDocument respXml = XDocument.Load(respStream);
+				webResponse.Close();
                 // The body must carry status="Success" on its root even when HTTP succeeded; any other
                 // value or a missing attribute throws.
                 CheckForFatalStatus(respXml.Root);
@@ -300,6 +301,7 @@ namespace NationalInstruments.Config.Certificates
 				}
 				Stream respStream = webResponse.GetResponseStream();
 				XDocument respXml = XDocument.Load(respStream);
+				webResponse.Close();
                 CheckForFatalStatus(respXml.Root);
 				// A successful upload must return the new certificate's ID as a certID attribute
 				// on the root; without it the upload counts as failed.
@@ -384,6 +386,7 @@ namespace NationalInstruments.Config.Certificates
 				}
 				Stream respStream = webResponse.GetResponseStream();
 				XDocument respXml = XDocument.Load(respStream);
+				webResponse.Close();
 				CheckForFatalStatus(respXml.Root);
 			}
 			catch (Exception e)
