@@ -5,7 +5,6 @@ namespace NationalInstruments.Security.Authentication.Client
 
 
     /// <remarks/>
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.0.30319.1")]
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     public partial class Principal : INotifyPropertyChanged
     {
@@ -56,7 +55,6 @@ namespace NationalInstruments.Security.Authentication.Client
     }
 
     /// <remarks/>
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.0.30319.1")]
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     [System.Xml.Serialization.XmlRootAttribute(IsNullable=false)]
     public partial class Group : Principal
@@ -97,7 +95,6 @@ namespace NationalInstruments.Security.Authentication.Client
     }
 
     /// <remarks/>
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.0.30319.1")]
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     [System.Xml.Serialization.XmlRootAttribute(IsNullable=false)]
     public partial class Group3 : Group
@@ -107,7 +104,6 @@ namespace NationalInstruments.Security.Authentication.Client
     }
 
     /// <remarks/>
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.0.30319.1")]
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     [System.Xml.Serialization.XmlRootAttribute(IsNullable=false, ElementName="Groups")]
     public partial class GroupCollection {
@@ -130,7 +126,6 @@ namespace NationalInstruments.Security.Authentication.Client
     }
 
     /// <remarks/>
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.0.30319.1")]
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     [System.Xml.Serialization.XmlRootAttribute(IsNullable=false, ElementName="Groups3")]
     public partial class GroupCollection3 {
@@ -153,7 +148,6 @@ namespace NationalInstruments.Security.Authentication.Client
     }
 
     /// <remarks/>
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.0.30319.1")]
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     [System.Xml.Serialization.XmlRootAttribute(IsNullable=false)]
     public partial class AuthDB {
@@ -172,7 +166,6 @@ namespace NationalInstruments.Security.Authentication.Client
     }
 
     /// <remarks/>
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.0.30319.1")]
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     [System.Xml.Serialization.XmlRootAttribute(IsNullable=false)]
     public partial class AuthDB2 {
