@@ -1,4 +1,5 @@
 using System;
+using System.Net;
 using NationalInstruments.Security.Authentication.Client;
 using Xunit;
 
@@ -7,7 +8,7 @@ namespace Security.Tests
     /// <summary>
     /// A7: resuming a session from a saved cookie, and the singleton.
     /// </summary>
-    public class CookieSessionTests
+    public class CookieSessionTests : ServerTest
     {
         private static readonly Uri Host = new Uri("http://127.0.0.1:3580/");
         private static readonly string Salt = Convert.ToBase64String(new byte[] { 1, 2, 3 });
@@ -16,15 +17,21 @@ namespace Security.Tests
         [Fact]
         public void SetCookieStringResumesTheSession()
         {
-            var auth = new NIAuthenticator(Host, "_appwebSessionId_=abc123; path=/; HttpOnly", false, "admin", "secret", Salt, Key);
+            var login = LoggedIn();
+            var auth = new NIAuthenticator(Server.BaseUri, "_appwebSessionId_=" + login.SessionCookie.Value + "; path=/; HttpOnly", false, "admin", "secret", Convert.ToBase64String(login.Salt), Convert.ToBase64String(login.Key));
+            var client = new NIAuthSvcClient(auth);
+
+            var user = Await<GetUserCompletedEventArgs>(done =>
+            {
+                client.GetUserCompleted += (s, e) => done(e);
+                client.GetUserAsync("admin");
+            });
 
             Assert.True(auth.LoggedIn);
-            Assert.Equal("_appwebSessionId_", auth.SessionCookie.Name);
-            Assert.Equal("abc123", auth.SessionCookie.Value);
             Assert.Equal("/", auth.SessionCookie.Path);
             Assert.True(auth.SessionCookie.HttpOnly);
-            Assert.Equal(new byte[] { 1, 2, 3 }, auth.Salt);
-            Assert.Equal(24, auth.Key.Length);
+            Assert.Equal(HttpStatusCode.OK, user.Code);
+            Assert.Equal("admin", user.User.Name);
         }
 
         [Fact]

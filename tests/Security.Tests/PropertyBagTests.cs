@@ -22,12 +22,12 @@ namespace Security.Tests
             bag.PropertyAdded += (s, e) => added.Add(e.Tag);
             bag.PropertyChanged += (s, e) => changed.Add(e.Tag);
 
-            bag.SetProperty(AttributeTagID.ModelName, "cRIO-9030");
+            bag.SetProperty(AttributeTagID.ModelName, "Controller 9030");
             bag.SetProperty(AttributeTagID.SlotNumber, 3, false);
             bag.SetProperty(AttributeTagID.SlotNumber, 3, false);
             bag.SetProperty(AttributeTagID.SlotNumber, 4, false);
 
-            Assert.Equal("cRIO-9030", bag.GetProperty<string>(AttributeTagID.ModelName));
+            Assert.Equal("Controller 9030", bag.GetProperty<string>(AttributeTagID.ModelName));
             Assert.Equal(4, bag.GetProperty<int>(AttributeTagID.SlotNumber));
             Assert.Equal(AttributeType.Int, bag.GetPropertyType(AttributeTagID.SlotNumber));
             Assert.Equal(new List<AttributeTagID> { AttributeTagID.ModelName }, bag.ChangedTags);
@@ -70,7 +70,7 @@ namespace Security.Tests
                 Prop(AttributeTagID.VendorNumber, 3, "4294967295") +
                 Prop(AttributeTagID.SystemCpuMaxSpeed, 4, "1.5") +
                 Prop(AttributeTagID.DriverUniqueID0, 5, id.ToString()) +
-                Prop(AttributeTagID.ModelName, 6, "cRIO-9030") +
+                Prop(AttributeTagID.ModelName, 6, "Controller 9030") +
                 Prop(AttributeTagID.SystemBootTime, 7, string.Format("0 0 {0:X} 0", seconds)) +
                 "</PropertyBag>";
 
@@ -81,7 +81,7 @@ namespace Security.Tests
             Assert.Equal(uint.MaxValue, bag.GetProperty<uint>(AttributeTagID.VendorNumber));
             Assert.Equal(1.5, bag.GetProperty<double>(AttributeTagID.SystemCpuMaxSpeed));
             Assert.Equal(id, bag.GetProperty<Guid>(AttributeTagID.DriverUniqueID0));
-            Assert.Equal("cRIO-9030", bag.GetProperty<string>(AttributeTagID.ModelName));
+            Assert.Equal("Controller 9030", bag.GetProperty<string>(AttributeTagID.ModelName));
             Assert.Equal(when, bag.GetProperty<DateTime>(AttributeTagID.SystemBootTime));
             Assert.Empty(bag.ChangedTags);
         }

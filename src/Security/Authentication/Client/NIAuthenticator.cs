@@ -102,7 +102,9 @@ namespace NationalInstruments.Security.Authentication.Client
           }
           if(String.IsNullOrEmpty(name) || String.IsNullOrEmpty(value))
             return null;
-          Cookie cookie = new Cookie(name, value, path, domain) { Secure = secure, HttpOnly = httponly, Expires = expires, Comment = comment };
+          Cookie cookie = new Cookie(name, value, path) { Secure = secure, HttpOnly = httponly, Expires = expires, Comment = comment };
+          if(!String.IsNullOrEmpty(domain))
+            cookie.Domain = domain;
           if(!String.IsNullOrEmpty(version))
             cookie.Version = Int32.Parse(version);
           if(!String.IsNullOrEmpty(maxage))
