@@ -252,6 +252,17 @@ namespace NationalInstruments.SystemApi {
                 state.ParseResponse(null, mxSysErrorCode.E_SYSAPI_TIMEOUT, state.SysState);
                 return;
             }
+            catch (SysApiException e)
+            {
+                state.ParseResponse(null, e.ErrorCode, state.SysState);
+                return;
+            }
+            catch (System.Exception)
+            {
+                // The body could not be made or written, so no request is sent.
+                state.ParseResponse(null, mxSysErrorCode.E_SYSAPI_UNEXPECTED, state.SysState);
+                return;
+            }
 
             // The response is started before the timeout thread exists, so ResponseCallback can
             // run first and see CompleteEvent as null; that request then runs with no timeout.

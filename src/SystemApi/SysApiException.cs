@@ -272,10 +272,10 @@ namespace NationalInstruments.SystemApi
 	public class SysApiPropertyDoesNotExistException : SysApiException
 	{
 		/// <summary>
-		/// This constructor leaves ErrorCode at its default value and PropertyTag at its default
-		/// value, and throwSysException uses it.
+		/// This constructor leaves PropertyTag at its default value, and throwSysException uses it.
 		/// </summary>
 		public SysApiPropertyDoesNotExistException()
+			: base(mxSysErrorCode.E_SYSAPI_PROP_NOT_EXIST)
 		{
 		}
 

@@ -376,7 +376,7 @@ namespace NationalInstruments.SystemApi
 
                 // Uses Equals on the boxed values, so a value equal to the stored one keeps the
                 // old instance and raises no change event unless the dirty state moves.
-                if (!prop.Value.Equals(value.Value))
+                if (!object.Equals(prop.Value, value.Value))
                 {
                     _properties[tag] = value;
                     stateChanged = true;
@@ -683,7 +683,11 @@ namespace NationalInstruments.SystemApi
                         throw new SysApiException(mxSysErrorCode.E_SYSAPI_UNEXPECTED);
                 }
             }
-            catch (FormatException) { }
+            catch (FormatException)
+            {
+                // The value was not loaded, so no tag is returned for it.
+                return AttributeTagID.None;
+            }
             return tag;
         }
 

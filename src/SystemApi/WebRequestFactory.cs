@@ -511,8 +511,6 @@ namespace NationalInstruments.SystemApi
                 RequestStreamAsyncResult requestStreamResult = result.AsyncState as RequestStreamAsyncResult;
                 try
                 {
-                    // Only WebException is caught here; any other exception from ending the key
-                    // request escapes this callback, and the caller's callback is never run.
                     _authenticator.EndOpenEncryptKey(result);
                 }
                 catch (System.Net.WebException exception)
@@ -521,6 +519,11 @@ namespace NationalInstruments.SystemApi
                     // becomes the generic unexpected error.
                     mxSysErrorCode errorCode = (exception.Status == WebExceptionStatus.ConnectFailure) ? mxSysErrorCode.E_SYSAPI_URI_TARGET_NOT_EXIST : mxSysErrorCode.E_SYSAPI_UNEXPECTED;
                     requestStreamResult.Exception = new SysApiException(errorCode);
+                }
+                catch (Exception)
+                {
+                    // The key request got an answer that opened no key, such as a refusal.
+                    requestStreamResult.Exception = new SysApiException(mxSysErrorCode.E_SYSAPI_UNEXPECTED);
                 }
 
                 // The stream is requested even when the key exchange failed, so the caller's

@@ -1089,6 +1089,14 @@ namespace NationalInstruments.SystemApi
                     //we are already past the poll time - do it again now
                     this.InternallPollFirmwareStatus(myState);
                 }
+                else if (myState.SyncContext == null)
+                {
+                    // Without a synchronization context this runs on the response thread, which
+                    // has no dispatcher to tick a DispatcherTimer, so a thread-pool timer waits.
+                    Timer poll = null;
+                    poll = new Timer(delegate { poll.Dispose(); this.InternallPollFirmwareStatus(myState); });
+                    poll.Change(delta, Timeout.InfiniteTimeSpan);
+                }
                 else
                 {
                     // DispatcherTimer ticks on the dispatcher of the thread that creates it.

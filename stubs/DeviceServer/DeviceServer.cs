@@ -214,8 +214,9 @@ namespace Stubs.DeviceServer
         }
 
         /// <summary>
-        /// The parts of a multipart/form-data body by their names. A part's content ends before the
-        /// next boundary line, less the line break in front of it when there is one.
+        /// The parts of a multipart/form-data body by their names. A boundary line counts only at
+        /// the start of the body or after a line break (RFC 2046), and a part's content ends before
+        /// that line break.
         /// </summary>
         public static Dictionary<string, byte[]> ReadMultipart(Request request, Dictionary<string, string> fileNames = null)
         {
@@ -225,14 +226,13 @@ namespace Stubs.DeviceServer
             byte[] delimiter = Encoding.ASCII.GetBytes("--" + boundary);
             var starts = new List<int>();
             for (int i = IndexOf(body, delimiter, 0); i >= 0; i = IndexOf(body, delimiter, i + delimiter.Length))
-                starts.Add(i);
+                if (i == 0 || (i >= 2 && body[i - 2] == '\r' && body[i - 1] == '\n'))
+                    starts.Add(i);
             for (int p = 0; p + 1 < starts.Count; ++p)
             {
                 int headerStart = starts[p] + delimiter.Length + 2;
                 int contentStart = IndexOf(body, Encoding.ASCII.GetBytes("\r\n\r\n"), headerStart) + 4;
-                int contentEnd = starts[p + 1];
-                if (contentEnd >= 2 && body[contentEnd - 2] == '\r' && body[contentEnd - 1] == '\n')
-                    contentEnd -= 2;
+                int contentEnd = starts[p + 1] - 2;
                 string headers = Encoding.UTF8.GetString(body, headerStart, contentStart - headerStart);
                 string name = HeaderValue(headers, "name");
                 parts[name] = body.Skip(contentStart).Take(Math.Max(0, contentEnd - contentStart)).ToArray();

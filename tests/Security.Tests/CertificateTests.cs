@@ -84,7 +84,7 @@ namespace Security.Tests
             var stored = List().Single(c => c.ID == client.CertId);
             Assert.Equal(CertificateType.ClientCertificate, stored.Type);
             Assert.True(stored.HasPrivateKey);
-            Assert.Contains("InvalidCertificateFile", Assert.IsType<CertificateManagerException>(bad.Error).Message);
+            Assert.Equal(CertificateManagerStatusCode.InvalidCertificateFile, Assert.IsType<CertificateManagerException>(bad.Error).StatusCode);
         }
 
         [Fact]
@@ -98,6 +98,19 @@ namespace Security.Tests
             Assert.Null(removed.Error);
             Assert.Empty(List());
             Assert.Contains("InvalidCertificateID", Assert.IsType<CertificateManagerException>(unknown.Error).Message);
+        }
+
+        [Fact]
+        public void CallsCompleteWithNoOneSubscribed()
+        {
+            var silent = new CertificateManager(_manager.Authenticator);
+
+            silent.GetCertificatesAsync(null);
+            silent.UploadCertificateAsync("root.pem", File.ReadAllBytes(TestData("root.pem")), null, null, null, null);
+
+            Assert.True(System.Threading.SpinWait.SpinUntil(() => List().Count == 1, Timeout));
+            silent.RemoveCertificateAsync(List()[0].ID, null);
+            Assert.True(System.Threading.SpinWait.SpinUntil(() => List().Count == 0, Timeout));
         }
     }
 }

@@ -70,5 +70,17 @@ namespace Security.Tests
             Assert.Equal(K, SRP.K(Ss));
             Assert.Equal(SRP.Mc(N, g, "admin", salt, A, B, K), SRP.Mc(N, g, "admin", salt, A, B, SRP.K(Ss)));
         }
+
+        [Fact]
+        public void SimultaneousExchangesHashAlike()
+        {
+            byte[] salt = Encoding.UTF8.GetBytes("0123456789abcdef");
+            BigInteger x = SRP.x(salt, "admin", "secret");
+
+            var results = new System.Collections.Concurrent.ConcurrentBag<BigInteger>();
+            System.Threading.Tasks.Parallel.For(0, 4000, i => results.Add(SRP.x(salt, "admin", "secret")));
+
+            Assert.All(results, r => Assert.True(r == x));
+        }
     }
 }

@@ -44,6 +44,11 @@ namespace Security.Tests
             Assert.Equal(4, clone[AttributeTagID.SlotNumber]);
             clone.SetProperty(AttributeTagID.SlotNumber, 5);
             Assert.Equal(4, bag.GetProperty<int>(AttributeTagID.SlotNumber));
+
+            bag.SetProperty(AttributeTagID.ModelName, (string)null);
+            bag.SetProperty(AttributeTagID.ModelName, (string)null);
+            bag.SetProperty(AttributeTagID.ModelName, "Controller 9031");
+            Assert.Equal("Controller 9031", bag.GetProperty<string>(AttributeTagID.ModelName));
         }
 
         [Fact]
@@ -116,6 +121,21 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void InternalNumbersCompareByValue()
+        {
+            var five = new InternalSysProperty(5);
+
+            Assert.True(five == new InternalSysProperty(5.0));
+            Assert.True(five.Equals(5.0));
+            Assert.False(five == new InternalSysProperty(5.4));
+            Assert.False(new InternalSysProperty(5.4) == five);
+            Assert.False(five.Equals(5.4));
+            Assert.False(new InternalSysProperty(1) == new InternalSysProperty(uint.MaxValue));
+            Assert.False(five.Equals("five"));
+            Assert.False(five.Equals(5000000000L));
+        }
+
+        [Fact]
         public void ThrowSysExceptionMapsCodes()
         {
             SysApiException.throwSysException(mxSysErrorCode.S_FALSE);
@@ -124,6 +144,8 @@ namespace Security.Tests
             Assert.Throws<ArgumentException>(() => SysApiException.throwSysException(mxSysErrorCode.E_SYSAPI_INVALIDARG));
             var other = Assert.Throws<SysApiException>(() => SysApiException.throwSysException(mxSysErrorCode.E_SYSAPI_FIRMWARE_BAD_IMAGE));
             Assert.Equal(mxSysErrorCode.E_SYSAPI_FIRMWARE_BAD_IMAGE, other.ErrorCode);
+            var missing = Assert.Throws<SysApiPropertyDoesNotExistException>(() => SysApiException.throwSysException(mxSysErrorCode.E_SYSAPI_PROP_NOT_EXIST));
+            Assert.Equal(mxSysErrorCode.E_SYSAPI_PROP_NOT_EXIST, missing.ErrorCode);
         }
     }
 }

@@ -42,6 +42,44 @@ namespace Security.Tests
             Assert.Null(auth.Key);
         }
 
+        /// <summary>
+        /// An SRP challenge for the user or the encryption key, answered once by a host that then
+        /// refuses the connection of the answering POST.
+        /// </summary>
+        private const string Challenge = "HTTP/1.1 403 Forbidden\r\nX-NI-AUTH-PARAMS: N=0,s=AAAAAAAAAAAAAAAAAAAAAA==,B=Ag==,ss=t\r\n" +
+            "Content-Length: 0\r\nConnection: close\r\n\r\n";
+
+        [Fact]
+        public void SignInEndsWhenItsAnswerCannotBeSent()
+        {
+            LoginCompletedEventArgs login;
+            Exception openKey;
+            NIAuthenticator auth;
+            using (var host = new CannedHost(Challenge, 1))
+            {
+                auth = new NIAuthenticator(host.Uri) { Username = "admin", Password = "secret" };
+                login = Await<LoginCompletedEventArgs>(done =>
+                {
+                    auth.LoginCompleted += (s, e) => done(e);
+                    auth.LoginAsync();
+                });
+                Idle(auth);
+            }
+            using (var host = new CannedHost(Challenge, 1))
+            {
+                var keyAuth = new NIAuthenticator(host.Uri);
+                openKey = Await<Exception>(done => keyAuth.BeginOpenEncryptKey(ar =>
+                {
+                    try { keyAuth.EndOpenEncryptKey(ar); done(null); }
+                    catch (Exception e) { done(e); }
+                }, null));
+            }
+
+            Assert.Equal(HttpStatusCode.NotFound, login.Code);
+            Assert.False(auth.LoggedIn);
+            Assert.Equal(HttpStatusCode.NotFound, Assert.IsType<NIAuthenticator.NIAuthOperationFailedException>(openKey).Code);
+        }
+
         [Fact]
         public void LogoutEndsTheSession()
         {
@@ -86,6 +124,14 @@ namespace Security.Tests
             Assert.True(changes.TryTake(out cleared, Timeout));
             Assert.False(auth.LoggedIn);
             Assert.Empty(cleared.NewPermissions);
+
+            using (var host = new CannedHost("HTTP/1.1 200 OK\r\nContent-Type: text/xml\r\nContent-Length: 8\r\nConnection: close\r\n\r\nnot xml!"))
+            {
+                var unreadable = new NIAuthenticator(host.Uri);
+                unreadable.UpdatePermissions();
+                Idle(unreadable);
+                Assert.Equal(NIAuthenticator.BackendSecurityStatus.NotInstalled, unreadable.SecurityStatus);
+            }
         }
 
         [Fact]

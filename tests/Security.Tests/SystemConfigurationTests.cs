@@ -233,11 +233,16 @@ namespace Security.Tests
             return done.Task.Result;
         }
 
-        private static (FirmwareUpdateStatus State, List<int> Progress) Poll(mxSysFramework framework, string uri)
+        /// <summary>
+        /// Polls on a thread with a running Dispatcher, or on a thread-pool thread, which has no
+        /// synchronization context.
+        /// </summary>
+        private static (FirmwareUpdateStatus State, List<int> Progress) Poll(mxSysFramework framework, string uri, bool onDispatcher = true)
         {
             var progress = new List<int>();
-            return OnDispatcher<(FirmwareUpdateStatus, List<int>)>(done => framework.PollFirmwareStatus(uri,
-                (state, percent, result, u) => progress.Add(percent), (state, detail, result, u) => done((state, progress)), null));
+            Action<Action<(FirmwareUpdateStatus, List<int>)>> start = done => framework.PollFirmwareStatus(uri,
+                (state, percent, result, u) => progress.Add(percent), (state, detail, result, u) => done((state, progress)), null);
+            return onDispatcher ? OnDispatcher(start) : Await(start);
         }
 
         [Fact]
@@ -259,7 +264,9 @@ namespace Security.Tests
             Assert.Equal("fw-3.0", Properties(framework, controller).Bag.GetProperty<string>(AttributeTagID.FirmwareRevision));
 
             Assert.Equal(mxSysErrorCode.S_OK, change(cb => framework.EraseFirmware(controller, false, cb, null)));
-            Assert.Equal(FirmwareUpdateStatus.NoneInstalled, Poll(framework, controller).State);
+            var erased = Poll(framework, controller, false);
+            Assert.Equal(FirmwareUpdateStatus.NoneInstalled, erased.State);
+            Assert.Equal(new List<int> { 50 }, erased.Progress);
         }
 
         [Fact]
@@ -294,6 +301,15 @@ namespace Security.Tests
 
             Assert.Equal(mxSysErrorCode.E_SYSAPI_URI_UNAUTHORIZED, loggedOut.Result);
             Assert.Equal(mxSysErrorCode.E_SYSAPI_TIMEOUT, unreachable);
+
+            using (var host = new CannedHost("HTTP/1.1 404 Not Found\r\nContent-Length: 0\r\nConnection: close\r\n\r\n"))
+            {
+                var bag = new SysPropertyBag();
+                bag.SetProperty(AttributeTagID.ItemURI, host.Uri + "modules/Mod1", false);
+                bag.SetProperty(AttributeTagID.SlotNumber, 3);
+                var noKey = Persist(Framework(new NIAuthenticator(host.Uri)), bag, false, true);
+                Assert.Equal(mxSysErrorCode.E_SYSAPI_UNEXPECTED, noKey.Result);
+            }
         }
     }
 }

@@ -106,6 +106,20 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void WritesToAnUnreachableHostReachTheHandler()
+        {
+            var client = new NIAuthSvcClient(new NIAuthenticator(new Uri("http://127.0.0.1:" + Stubs.DeviceServer.DeviceServer.FreePort() + "/")));
+
+            var db = Call<SetAuthDBCompletedEventArgs>(h => client.SetAuthDBCompleted += h,
+                () => client.SetAuthDBAsync(new UserCollection(), new GroupCollection(), new PermissionCollection()));
+            var user = Call<SetUserCompletedEventArgs>(h => client.SetUserCompleted += h, () => client.SetUserAsync(new User { Name = "guest" }));
+
+            Assert.IsType<WebException>(db.Error);
+            Assert.IsType<WebException>(user.Error);
+            Assert.NotEqual(HttpStatusCode.OK, user.Code);
+        }
+
+        [Fact]
         public void SetAuthDB2ReplacesTheDatabase()
         {
             var auth = LoggedIn();

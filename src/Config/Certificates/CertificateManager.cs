@@ -123,10 +123,11 @@ namespace NationalInstruments.Config.Certificates
 			catch (Exception e)
 			{
 				ex = e;
+				if (e is WebException && ((WebException) e).Response != null)
+					((WebException) e).Response.Close();
 			}
-			// This raises the event with no null check, so a caller that never subscribed gets a
-			// NullReferenceException on the thread-pool thread, not in the event.
-			GetCertificatesCompleted(this, new GetCertificatesCompletedEventArgs(certs, ex, state.UserData));
+			if (GetCertificatesCompleted != null)
+				GetCertificatesCompleted(this, new GetCertificatesCompletedEventArgs(certs, ex, state.UserData));
 		}
 
 		/// <summary>
@@ -257,6 +258,7 @@ namespace NationalInstruments.Config.Certificates
 					if (null != state.PrivateKeyFileData)
 					{   // write key too
 						output = new StringBuilder();
+						output.Append(_LineFeed);
 						output.Append(boundaryLine);
 						output.Append("Content-Disposition: form-data; name=\"" + state.PrivateKeyFileName + "\"; filename=\"" +
 						              state.PrivateKeyFileName + "\"" + _LineFeed);
@@ -278,7 +280,8 @@ namespace NationalInstruments.Config.Certificates
 			{
 				// Errors building or writing the body report through the same event as response
 				// errors, with a null certificate ID.
-				UploadCertificateCompleted(this, new UploadCertificateCompletedEventArgs(null, e, state.UserData));
+				if (UploadCertificateCompleted != null)
+					UploadCertificateCompleted(this, new UploadCertificateCompletedEventArgs(null, e, state.UserData));
 			}
 		}
 
@@ -315,8 +318,11 @@ namespace NationalInstruments.Config.Certificates
 			catch (Exception e)
 			{
 				ex = e;
+				if (e is WebException && ((WebException) e).Response != null)
+					((WebException) e).Response.Close();
 			}
-			UploadCertificateCompleted(this, new UploadCertificateCompletedEventArgs(certID, ex, state.UserData));
+			if (UploadCertificateCompleted != null)
+				UploadCertificateCompleted(this, new UploadCertificateCompletedEventArgs(certID, ex, state.UserData));
 		}
 
 		/// <summary>
@@ -358,13 +364,14 @@ namespace NationalInstruments.Config.Certificates
 				string requestXml = String.Format("<?xml version='1.0' encoding='UTF-8'?><remove certID='{0}'/>", state.CertId);
 				byte[] requestBytes = Encoding.UTF8.GetBytes(requestXml);
 			    requestStream.Write(requestBytes, 0, requestBytes.Length);
-				// The request stream is not disposed before BeginGetResponse here, unlike the
-				// upload path.
+				// The body is complete only once the request stream is closed.
+				requestStream.Close();
 				state.Request.BeginGetResponse(RemoveCertificateResponse, state);
 			}
 			catch (Exception e)
 			{
-				RemoveCertificateCompleted(this, new System.ComponentModel.AsyncCompletedEventArgs(e, false, state.UserData));
+				if (RemoveCertificateCompleted != null)
+					RemoveCertificateCompleted(this, new System.ComponentModel.AsyncCompletedEventArgs(e, false, state.UserData));
 			}
 		}
 
@@ -392,8 +399,11 @@ namespace NationalInstruments.Config.Certificates
 			catch (Exception e)
 			{
 				ex = e;
+				if (e is WebException && ((WebException) e).Response != null)
+					((WebException) e).Response.Close();
 			}
-			RemoveCertificateCompleted(this, new System.ComponentModel.AsyncCompletedEventArgs(ex, false, state.UserData));
+			if (RemoveCertificateCompleted != null)
+				RemoveCertificateCompleted(this, new System.ComponentModel.AsyncCompletedEventArgs(ex, false, state.UserData));
 		}
 
 

@@ -40,9 +40,9 @@ namespace NationalInstruments.Config.Certificates
         }
 
         /// <summary>
-        /// This property is private, so callers outside this class cannot read the status.
+        /// The reason this exception was thrown.
         /// </summary>
-        private CertificateManagerStatusCode StatusCode { get { return _status; }}
+        public CertificateManagerStatusCode StatusCode { get { return _status; }}
 
         private CertificateManagerStatusCode _status;
     }

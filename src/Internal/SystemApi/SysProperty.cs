@@ -135,10 +135,16 @@ namespace NationalInstruments.Internal.SystemApi
             }
             else
             {
-                // Comparing with a raw number converts it to this value's runtime type first, so
-                // new SysProperty(5) equals 5.0. A value that cannot convert or overflows makes
-                // ChangeType throw instead of returning false.
-                return IsNumeric && (obj is IConvertible) && _value.Equals(Convert.ChangeType(obj, _value.GetType(), null));
+                // Numbers compare as doubles, which hold every int and uint exactly, so
+                // new SysProperty(5) equals 5.0 but not 5.4. A value that is no number is unequal.
+                try
+                {
+                    return IsNumeric && (obj is IConvertible) && Convert.ToDouble(_value) == Convert.ToDouble(obj, null);
+                }
+                catch (SystemException)
+                {
+                    return false;
+                }
             }
         }
 
@@ -158,9 +164,8 @@ namespace NationalInstruments.Internal.SystemApi
         /// <returns>A 32-bit signed integer hash code.</returns>
         public override int GetHashCode()
         {
-            // Hashes the raw value only, so an int 5 and a double 5.0 can be equal through == yet
-            // hash differently.
-            return _value == null ? 0 : _value.GetHashCode();
+            // Numbers hash as doubles, so an int 5 and a double 5.0, which are equal, hash alike.
+            return _value == null ? 0 : (IsNumeric ? Convert.ToDouble(_value) : _value).GetHashCode();
         }
 
         /// <summary>
@@ -207,9 +212,9 @@ namespace NationalInstruments.Internal.SystemApi
                 return true;
             }
 
-            // Double check if the boxed values is one of the numbers
+            // Numbers of different types compare as doubles, which hold every int and uint exactly
             return a.IsNumeric && b.IsNumeric
-                && a._value.Equals(Convert.ChangeType(b._value, a._value.GetType(), null));
+                && Convert.ToDouble(a._value) == Convert.ToDouble(b._value);
         }
 
         /// <summary>

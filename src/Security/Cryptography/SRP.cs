@@ -14,9 +14,14 @@ namespace NationalInstruments.Security.Cryptography
 public class SRP
 {
     /// <summary>
-    /// Cached/Shared message digest engine.
+    /// Cached message digest engine, one for each thread, as a SHA1 instance is not thread-safe.
     /// </summary>
-    private static readonly SHA1 SHA = new SHA1Managed();
+    [ThreadStatic] private static SHA1 _sha;
+
+    private static SHA1 SHA
+    {
+        get { return _sha ?? (_sha = new SHA1Managed()); }
+    }
 
     /// <summary>
     /// Returns a BigInteger containing <paramref name="bits" /> random bits.
@@ -236,6 +241,6 @@ public class SRP
         return result;
     }
 }
+}
 
 #endif
-}

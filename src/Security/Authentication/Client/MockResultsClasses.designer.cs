@@ -139,7 +139,7 @@ namespace NationalInstruments.Security.Authentication.Client
         {
             get
             {
-                return _Permissions.Permission;
+                return _Permissions == null ? null : _Permissions.Permission;
             }
         }
 
@@ -147,7 +147,7 @@ namespace NationalInstruments.Security.Authentication.Client
         {
             get
             {
-                return _Users.User;
+                return _Users == null ? null : _Users.User;
             }
         }
 
@@ -155,7 +155,7 @@ namespace NationalInstruments.Security.Authentication.Client
         {
             get
             {
-                return _Groups.Group;
+                return _Groups == null ? null : _Groups.Group;
             }
         }
 
@@ -237,7 +237,7 @@ namespace NationalInstruments.Security.Authentication.Client
         {
             get
             {
-                return _Permissions.Permission2;
+                return _Permissions == null ? null : _Permissions.Permission2;
             }
         }
 
@@ -245,7 +245,7 @@ namespace NationalInstruments.Security.Authentication.Client
         {
             get
             {
-                return _Users.User3;
+                return _Users == null ? null : _Users.User3;
             }
         }
 
@@ -253,7 +253,7 @@ namespace NationalInstruments.Security.Authentication.Client
         {
             get
             {
-                return _Groups.Group3;
+                return _Groups == null ? null : _Groups.Group3;
             }
         }
 

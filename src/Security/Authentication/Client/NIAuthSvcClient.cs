@@ -53,6 +53,8 @@ namespace NationalInstruments.Security.Authentication.Client
         {
             ReadCompletedEventArgs readCompletedEventArgs = state as ReadCompletedEventArgs;
             (readCompletedEventArgs.UserState as RequestState).callback(this, readCompletedEventArgs);
+            if (readCompletedEventArgs.Response != null)
+                readCompletedEventArgs.Response.Close();
         }
 
         /// <summary>
@@ -318,7 +320,22 @@ namespace NationalInstruments.Security.Authentication.Client
             req.BeginGetRequestStream(delegate(IAsyncResult ar)
             {
                 RequestState reqState = ar.AsyncState as RequestState;
-                using (Stream s = reqState.request.EndGetRequestStream(ar))
+                Stream requestStream;
+                try
+                {
+                    requestStream = reqState.request.EndGetRequestStream(ar);
+                }
+                catch (WebException e)
+                {
+                    // The request never reached the server; the handler hears of it as of a
+                    // failed response.
+                    if (handler != null)
+                    {
+                        handler(this, eventArgsCreator(e, WebRequestReflectionUtils.GetStatusCode(e.Response), reqState.userState));
+                    }
+                    return;
+                }
+                using (Stream s = requestStream)
                 using (StreamWriter sw = new StreamWriter(s))
                 {
                     // Encryption is used only over non-https while logged in; not logged in over
@@ -476,7 +493,21 @@ namespace NationalInstruments.Security.Authentication.Client
             req.BeginGetRequestStream(delegate(IAsyncResult ar)
             {
                 RequestState reqState = ar.AsyncState as RequestState;
-                Stream s = reqState.request.EndGetRequestStream(ar);
+                Stream s;
+                try
+                {
+                    s = reqState.request.EndGetRequestStream(ar);
+                }
+                catch (WebException ex)
+                {
+                    // The request never reached the server; the handler hears of it as of a
+                    // failed response.
+                    if (handler != null)
+                    {
+                        handler(this, eventArgsCreator(ex, WebRequestReflectionUtils.GetStatusCode(ex.Response), _niauth.Username, reqState.userState));
+                    }
+                    return;
+                }
                 StreamWriter sw = new StreamWriter(s);
                 try
                 {

@@ -390,7 +390,17 @@ namespace NationalInstruments.Security.Authentication.Client
                               req.ContentType = "application/x-www-form-urlencoded";
                               req.BeginGetRequestStream((IAsyncResult ar) =>
                               {
-                                Stream rs = req.EndGetRequestStream(ar);
+                                Stream rs;
+                                try
+                                {
+                                  rs = req.EndGetRequestStream(ar);
+                                }
+                                catch (Exception ex)
+                                {
+                                  // The POST never reached the server: complete as a failed request.
+                                  OnReadCompleted(new ReadCompletedEventArgs(ex, null, e.UserState));
+                                  return;
+                                }
                                 using (StreamWriter sw = new StreamWriter(rs))
                                 {
                                   sw.Write("A=" + ToBase64URLString(A.GetBytes()));
@@ -740,7 +750,17 @@ namespace NationalInstruments.Security.Authentication.Client
                               req.ContentType = "application/x-www-form-urlencoded";
                               req.BeginGetRequestStream((IAsyncResult ar) =>
                               {
-                                Stream rs = req.EndGetRequestStream(ar);
+                                Stream rs;
+                                try
+                                {
+                                  rs = req.EndGetRequestStream(ar);
+                                }
+                                catch (Exception ex)
+                                {
+                                  // The POST never reached the server: complete as a failed request.
+                                  OnReadCompleted(new ReadCompletedEventArgs(ex, null, e.UserState));
+                                  return;
+                                }
                                 using (StreamWriter sw = new StreamWriter(rs))
                                 {
                                   sw.Write("A=" + ToBase64URLString(A.GetBytes()));
@@ -1099,10 +1119,16 @@ namespace NationalInstruments.Security.Authentication.Client
       {
         var deserializer = new XmlSerializer(typeof(PermissionCollection));
 
-        Stream stream = args.Response.GetResponseStream();
-        Permissions = (deserializer.Deserialize(stream) as PermissionCollection).Permission;
-        SecurityStatus = BackendSecurityStatus.Installed;
-        stream.Close();
+        try
+        {
+          using (Stream stream = args.Response.GetResponseStream())
+            Permissions = (deserializer.Deserialize(stream) as PermissionCollection).Permission;
+          SecurityStatus = BackendSecurityStatus.Installed;
+        }
+        catch (InvalidOperationException)
+        {
+          SecurityStatus = BackendSecurityStatus.NotInstalled;
+        }
       }
       else
       {
@@ -1138,8 +1164,10 @@ namespace NationalInstruments.Security.Authentication.Client
           {
             req.EndGetResponse(ar).Close();
           }
-          catch (Exception)
+          catch (Exception ex)
           {
+            if (ex is WebException && ((WebException)ex).Response != null)
+              ((WebException)ex).Response.Close();
             // Server is not aware of our session id.
             LoggedIn = false;
             Key = null;

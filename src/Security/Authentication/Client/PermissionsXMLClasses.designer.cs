@@ -339,7 +339,7 @@ namespace NationalInstruments.Security.Authentication.Client
             }
             set {
                 this.userField.Clear();
-                if(value != null) this.userField = value;
+                if(value != null) this.userField.AddRange(value);
             }
         }
     }
