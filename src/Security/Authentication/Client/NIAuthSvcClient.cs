@@ -97,7 +97,7 @@ namespace NationalInstruments.Security.Authentication.Client
             // Without an authenticator a plain request is made, but every public call then
             // dereferences _niauth.Host, so a null authenticator only works for code that calls
             // CreateWebRequest directly.
-            WebRequest req = (_niauth != null) ? _niauth.CreateWebRequest(uri) : (System.Net.HttpWebRequest)System.Net.WebRequest.Create(uri);
+            WebRequest req = (_niauth != null) ? _niauth.CreateWebRequest(uri) : System.Net.WebRequest.Create(uri);
             // add the chunk transfer header to try to force non-chunk transfers
             req.Headers["X-Appweb-Chunk-Transfer"] = "off";
             return req;
@@ -174,7 +174,7 @@ namespace NationalInstruments.Security.Authentication.Client
 
         public void GetUsersAsync()
         {
-            this.GetUsersAsync((object)null);
+            this.GetUsersAsync(null);
         }
 
         public void GetUsersAsync(object userToken)
@@ -194,7 +194,7 @@ namespace NationalInstruments.Security.Authentication.Client
 
         public void GetGroupsAsync()
         {
-            this.GetGroupsAsync((object)null);
+            this.GetGroupsAsync(null);
         }
 
         public void GetGroupsAsync(object userToken)
@@ -214,7 +214,7 @@ namespace NationalInstruments.Security.Authentication.Client
 
         public void GetPermissionsAsync()
         {
-            this.GetPermissionsAsync((object)null);
+            this.GetPermissionsAsync(null);
         }
 
         public void GetPermissionsAsync(object userToken)
@@ -234,7 +234,7 @@ namespace NationalInstruments.Security.Authentication.Client
 
         public void GetAuthDBAsync()
         {
-            this.GetAuthDBAsync((object)null);
+            this.GetAuthDBAsync(null);
         }
 
         public void GetAuthDBAsync(object userToken)
@@ -254,7 +254,7 @@ namespace NationalInstruments.Security.Authentication.Client
 
         public void GetAuthDB2Async()
         {
-            this.GetAuthDB2Async((object)null);
+            this.GetAuthDB2Async(null);
         }
 
         public void GetAuthDB2Async(object userToken)
@@ -274,7 +274,7 @@ namespace NationalInstruments.Security.Authentication.Client
 
         public void SetAuthDBAsync(UserCollection users, GroupCollection groups, PermissionCollection permissions)
         {
-            this.SetAuthDBAsync(users, groups, permissions, (object)null);
+            this.SetAuthDBAsync(users, groups, permissions, null);
         }
 
         public void SetAuthDBAsync(UserCollection users, GroupCollection groups, PermissionCollection permissions, object userToken)
@@ -289,7 +289,7 @@ namespace NationalInstruments.Security.Authentication.Client
 
         public void SetAuthDB2Async(UserCollection3 users, GroupCollection3 groups, PermissionCollection2 permissions)
         {
-            this.SetAuthDB2Async(users, groups, permissions, (object)null);
+            this.SetAuthDB2Async(users, groups, permissions, null);
         }
 
         public void SetAuthDB2Async(UserCollection3 users, GroupCollection3 groups, PermissionCollection2 permissions, object userToken)
@@ -448,7 +448,7 @@ namespace NationalInstruments.Security.Authentication.Client
 
         public void SetUserAsync(User user)
         {
-            this.SetUserAsync(user, (object)null);
+            this.SetUserAsync(user, null);
         }
 
         public void SetUserAsync(User user, object userToken)
@@ -463,7 +463,7 @@ namespace NationalInstruments.Security.Authentication.Client
 
         public void SetUser3Async(User3 user)
         {
-            this.SetUser3Async(user, (object)null);
+            this.SetUser3Async(user, null);
         }
 
         public void SetUser3Async(User3 user, object userToken)
@@ -585,7 +585,7 @@ namespace NationalInstruments.Security.Authentication.Client
 
         public void GetUserGroupsAsync()
         {
-            this.GetUserGroupsAsync("", (object)null);
+            this.GetUserGroupsAsync("", null);
         }
 
         public void GetUserGroupsAsync(object token)
@@ -595,7 +595,7 @@ namespace NationalInstruments.Security.Authentication.Client
 
         public void GetUserGroupsAsync(string username)
         {
-            this.GetUserGroupsAsync(username, (object)null);
+            this.GetUserGroupsAsync(username, null);
         }
 
         public void GetUserGroupsAsync(string username, object token)
@@ -690,8 +690,8 @@ namespace NationalInstruments.Security.Authentication.Client
             // The ciphertext is read only after the writer is disposed, because disposing flushes
             // the CryptoStream and writes the final padded block.
             MemoryStream dataStream = new MemoryStream();
-            CryptoStream decryptStream = new CryptoStream(dataStream, aesProv.CreateEncryptor(), CryptoStreamMode.Write);
-            using (StreamWriter sw = new StreamWriter(decryptStream))
+            CryptoStream encryptStream = new CryptoStream(dataStream, aesProv.CreateEncryptor(), CryptoStreamMode.Write);
+            using (StreamWriter sw = new StreamWriter(encryptStream))
             {
                 XmlSerializer serializer = new XmlSerializer(typeof(T));
                 serializer.Serialize(sw, data);
@@ -781,8 +781,8 @@ namespace NationalInstruments.Security.Authentication.Client
                                         // The decryptor reads straight from the response stream; a
                                         // wrong key, IV or padding throws here and the catch below
                                         // turns it into InternalServerError.
-                                        CryptoStream encryptStream = new CryptoStream(responseStream, aesProv.CreateDecryptor(), CryptoStreamMode.Read);
-                                        using (StreamReader sr = new StreamReader(encryptStream))
+                                        CryptoStream decryptStream = new CryptoStream(responseStream, aesProv.CreateDecryptor(), CryptoStreamMode.Read);
+                                        using (StreamReader sr = new StreamReader(decryptStream))
                                         {
                                             xmlData = sr.ReadToEnd();
                                         }

@@ -316,8 +316,8 @@ namespace NationalInstruments.Security.Authentication.Client
                   string s = "";
                   string B = "";
                   string ss = "";
-                  string[] params2 = hdr.Split(',');
-                  foreach (string param in params2)
+                  string[] parameters = hdr.Split(',');
+                  foreach (string param in parameters)
                   {
                     //// re-split to handle strings with commas in them
                     string[] parts = param.Split(new char[] { '=' });
@@ -375,13 +375,13 @@ namespace NationalInstruments.Security.Authentication.Client
                             BigInteger k = SRP.k(m_N, m_g);
                             if (k != 0)
                             {
-                              byte[] s2 = Convert.FromBase64String(s);
-                              BigInteger X = SRP.x(s2, "", "");
+                              byte[] salt = Convert.FromBase64String(s);
+                              BigInteger X = SRP.x(salt, "", "");
                               BigInteger Sc = SRP.Sc(m_N, m_g, BI, k, X, a, u);
-                              byte[] K2 = SRP.K(Sc);
+                              byte[] K = SRP.K(Sc);
 
-                              byte[] M = SRP.Mc(m_N, m_g, "", s2, A, BI, K2);
-                              EncryptKey = K2;
+                              byte[] M = SRP.Mc(m_N, m_g, "", salt, A, BI, K);
+                              EncryptKey = K;
 
                               UriBuilder ub = new UriBuilder(Host);
                               ub.Path = "OpenKey";
@@ -674,8 +674,8 @@ namespace NationalInstruments.Security.Authentication.Client
                   string s = "";
                   string B = "";
                   string ss = "";
-                  string[] params2 = hdr.Split(',');
-                  foreach (string param in params2)
+                  string[] parameters = hdr.Split(',');
+                  foreach (string param in parameters)
                   {
                     //// re-split to handle strings with commas in them
                     string[] parts = param.Split(new char[] { '=' });
@@ -735,13 +735,13 @@ namespace NationalInstruments.Security.Authentication.Client
                             BigInteger k = SRP.k(m_N, m_g);
                             if (k != 0)
                             {
-                              byte[] s2 = Convert.FromBase64String(s);
-                              BigInteger X = SRP.x(s2, Username.ToLower(), Password);
+                              byte[] salt = Convert.FromBase64String(s);
+                              BigInteger X = SRP.x(salt, Username.ToLower(), Password);
                               BigInteger Sc = SRP.Sc(m_N, m_g, BI, k, X, a, u);
-                              byte[] K2 = SRP.K(Sc);
+                              byte[] K = SRP.K(Sc);
 
-                              byte[] M = SRP.Mc(m_N, m_g, Username.ToLower(), s2, A, BI, K2);
-                              Key = K2;
+                              byte[] M = SRP.Mc(m_N, m_g, Username.ToLower(), salt, A, BI, K);
+                              Key = K;
 
                               UriBuilder ub = new UriBuilder(Host);
                               ub.Path = "Login";
@@ -863,18 +863,18 @@ namespace NationalInstruments.Security.Authentication.Client
     {
       RequestState state = ar.AsyncState as RequestState;
       WebResponse resp = null;
-      Exception e = null;
+      Exception error = null;
       try
       {
         resp = state.request.EndGetResponse(ar);
       }
-      catch (Exception y)
+      catch (Exception e)
       {
-        e = y;
-        if (y is WebException)
-          resp = (y as WebException).Response;
+        error = e;
+        if (e is WebException)
+          resp = (e as WebException).Response;
       }
-      state.readCompletedCallback.Invoke(new ReadCompletedEventArgs(e, resp, state));
+      state.readCompletedCallback.Invoke(new ReadCompletedEventArgs(error, resp, state));
     }
 
     private class RequestState

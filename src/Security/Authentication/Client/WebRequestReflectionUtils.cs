@@ -28,13 +28,13 @@ namespace NationalInstruments.Security.Authentication.Client
                 return HttpStatusCode.NotFound; // this is what the previous logic would do, may not make sense but lets keep it the same
             }
 
-            var resp = r.GetType().GetProperty("StatusCode", typeof(HttpStatusCode));
+            var property = r.GetType().GetProperty("StatusCode", typeof(HttpStatusCode));
 
-            if (resp != null)
+            if (property != null)
             { 
                 // Only a property declared exactly as HttpStatusCode matches; one of another type
                 // falls through to the exception below.
-                return (HttpStatusCode)resp.GetGetMethod().Invoke(r, null);
+                return (HttpStatusCode)property.GetGetMethod().Invoke(r, null);
             }
 
             throw new System.InvalidCastException(
@@ -52,11 +52,11 @@ namespace NationalInstruments.Security.Authentication.Client
                 return ((HttpWebRequest)r).CookieContainer;
             }
             
-            var resp = r.GetType().GetProperty("CookieContainer", typeof(CookieContainer));
+            var property = r.GetType().GetProperty("CookieContainer", typeof(CookieContainer));
             
-            if (resp != null)
+            if (property != null)
             {
-                return (CookieContainer)resp.GetGetMethod().Invoke(r, null);
+                return (CookieContainer)property.GetGetMethod().Invoke(r, null);
             }
     
             throw new System.InvalidCastException(
@@ -71,13 +71,13 @@ namespace NationalInstruments.Security.Authentication.Client
                 return;
             }
             
-            var resp = r.GetType().GetProperty("CookieContainer", typeof(CookieContainer));
+            var property = r.GetType().GetProperty("CookieContainer", typeof(CookieContainer));
             
-            if (resp != null)
+            if (property != null)
             {
                 // This needs a public setter; a property that is get-only has no set method and
                 // makes the Invoke call throw.
-                resp.GetSetMethod().Invoke(r, new object[] { container });
+                property.GetSetMethod().Invoke(r, new object[] { container });
                 return;
             }
             
@@ -92,11 +92,11 @@ namespace NationalInstruments.Security.Authentication.Client
                 return ((HttpWebResponse)r).Cookies;
             }
     
-            var resp = r.GetType().GetProperty("Cookies", typeof(CookieCollection));
+            var property = r.GetType().GetProperty("Cookies", typeof(CookieCollection));
             
-            if (resp != null)
+            if (property != null)
             {
-                return (CookieCollection)resp.GetGetMethod().Invoke(r, null);
+                return (CookieCollection)property.GetGetMethod().Invoke(r, null);
             }
 
             throw new System.InvalidCastException(
