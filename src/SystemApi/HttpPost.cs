@@ -395,8 +395,7 @@ namespace NationalInstruments.SystemApi {
             {
                 // The fallback for response types other than HttpWebResponse that still expose an
                 // HttpStatusCode StatusCode property.
-                System.Net.HttpStatusCode s = (System.Net.HttpStatusCode)getStatus.GetGetMethod().Invoke(response, null);
-                return s;
+                return (System.Net.HttpStatusCode)getStatus.GetGetMethod().Invoke(response, null);
             }
 
             throw new System.InvalidCastException("WebResponse class is not HttpWebResponse and does not expose StatusCode property");

@@ -16,7 +16,7 @@ namespace NationalInstruments.SystemApi
         private Guid _productId;
         private string _productDisplayName;
         private string _productVersion;
-        private string _programName;
+        private string _programmaticName;
 
         /// <summary>
         /// Arguments are stored as given with no null or format check, so the string properties may
@@ -27,8 +27,7 @@ namespace NationalInstruments.SystemApi
             _productId = productId;
             _productDisplayName = productDisplayName;
             _productVersion = productVersion;
-            // The programmatic name is kept in _programName and surfaced as ProgrammaticName.
-            _programName = programmaticName;
+            _programmaticName = programmaticName;
         }
 
         /// <summary>
@@ -61,7 +60,7 @@ namespace NationalInstruments.SystemApi
         /// </summary>
         public string ProgrammaticName
         {
-            get { return _programName; }
+            get { return _programmaticName; }
         }
     }
 }

@@ -150,11 +150,11 @@ namespace NationalInstruments.SystemApi
         {
             Assembly executingAssembly = Assembly.GetExecutingAssembly();
             var assemblyName = executingAssembly.FullName;
-            var stuff = assemblyName.Split(new char[] { ',' });
-            var secondStuff = stuff[1];
-            stuff = secondStuff.Split(new char[] { '=', '.' });
-            var majorSchema = Int32.Parse(stuff[1]);
-            var minorSchema = Int32.Parse(stuff[2]);
+            var parts = assemblyName.Split(new char[] { ',' });
+            var versionPart = parts[1];
+            parts = versionPart.Split(new char[] { '=', '.' });
+            var majorSchema = Int32.Parse(parts[1]);
+            var minorSchema = Int32.Parse(parts[2]);
 
             _schemaVersion = (majorSchema << 16) + minorSchema;
         }
@@ -264,15 +264,11 @@ namespace NationalInstruments.SystemApi
         }
 
 
-        /// <summary>
-        /// The getter returns null if the stored value is not an IAuthenticator.
-        /// </summary>
         public IAuthenticator Authenticator
         {
             get
             {
-                var authenticator = this._authenticator as IAuthenticator;
-                return authenticator;
+                return this._authenticator;
             }
 
             set

@@ -428,8 +428,7 @@ namespace NationalInstruments.Config.Certificates
 				PropertyInfo pi = response.GetType().GetProperty("StatusCode", typeof(HttpStatusCode));
 				if (null != pi)
 				{
-					HttpStatusCode status = (HttpStatusCode) pi.GetGetMethod().Invoke(response, null);
-					return status;
+					return (HttpStatusCode) pi.GetGetMethod().Invoke(response, null);
 				}
 				else
 				{

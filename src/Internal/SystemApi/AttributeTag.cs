@@ -190,7 +190,7 @@ namespace NationalInstruments.Internal.SystemApi
         public static readonly AttributeTag CalIntLastTime = (AttributeTag)AttributeTagID.CalIntLastTime;
         public static readonly AttributeTag CalIntLastTempC = (AttributeTag)AttributeTagID.CalIntLastTempC;
         /// <summary>
-        /// This name maps to Base1ItemCalIntNext, which has no non-obsolete name in this list.
+        /// The tag it names has no non-obsolete name in this list.
         /// </summary>
         [Obsolete("CalIntExpire is no longer supported")]
         public static readonly AttributeTag CalIntExpire = (AttributeTag)AttributeTagID.CalIntExpire;

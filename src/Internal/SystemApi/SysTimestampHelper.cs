@@ -34,7 +34,7 @@ namespace NationalInstruments.Internal.SystemApi
             // ticks. The conversion goes through a double, so sub-tick precision is lost.
             double fractionOfSecond = Math.Pow(2, -64) * l;
 
-            Int64 ticks = (Int64)(secondsSinceYear1 * ticksConversionUnit + fractionOfSecond * 10000000);
+            Int64 ticks = (Int64)(secondsSinceYear1 * ticksConversionUnit + fractionOfSecond * ticksConversionUnit);
             return new DateTime(ticks, DateTimeKind.Utc);
         }
 
