@@ -10,7 +10,7 @@ using Xunit;
 namespace Security.Tests
 {
     /// <summary>
-    /// C1-C3: CertificateManager against the stand-in device server.
+    /// CertificateManager against the stand-in device server.
     /// </summary>
     public class CertificateTests : ServerTest
     {

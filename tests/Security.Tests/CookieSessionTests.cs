@@ -6,7 +6,7 @@ using Xunit;
 namespace Security.Tests
 {
     /// <summary>
-    /// A7: resuming a session from a saved cookie, and the singleton.
+    /// Resuming a session from a saved cookie, and the singleton.
     /// </summary>
     public class CookieSessionTests : ServerTest
     {

@@ -9,7 +9,7 @@ using Xunit;
 namespace Security.Tests
 {
     /// <summary>
-    /// A5, A6 and the SRP exchange, without a server.
+    /// Encryption, password hashes, MD5 digests and the SRP exchange, without a server.
     /// </summary>
     public class CryptographyTests
     {

@@ -9,7 +9,7 @@ using SysApiException = NationalInstruments.SystemApi.SysApiException;
 namespace Security.Tests
 {
     /// <summary>
-    /// E1, E2, E3: the property bags and the error-code mapping.
+    /// The property bags and the error-code mapping.
     /// </summary>
     public class PropertyBagTests
     {

@@ -10,7 +10,7 @@ using Xunit;
 namespace Security.Tests
 {
     /// <summary>
-    /// A1-A4 and A8: NIAuthenticator against the stand-in device server.
+    /// NIAuthenticator against the stand-in device server.
     /// </summary>
     public class SignInTests : ServerTest
     {

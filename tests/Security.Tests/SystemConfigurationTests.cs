@@ -12,7 +12,7 @@ using Xunit;
 namespace Security.Tests
 {
     /// <summary>
-    /// D1-D10 and the error mapping: mxSysFramework against the stand-in device server.
+    /// mxSysFramework and its error mapping against the stand-in device server.
     /// </summary>
     public class SystemConfigurationTests : ServerTest
     {

@@ -8,7 +8,7 @@ using Xunit;
 namespace Security.Tests
 {
     /// <summary>
-    /// B1-B4: NIAuthSvcClient against the stand-in device server.
+    /// NIAuthSvcClient against the stand-in device server.
     /// </summary>
     public class UserAdministrationTests : ServerTest
     {
